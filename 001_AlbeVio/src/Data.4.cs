@@ -1,0 +1,8 @@
+namespace AlbeVio
+{
+	using System.EnterpriseServices;
+	
+	public partial class Data : IData
+    {
+	}
+}

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Collections;
+using System.Linq;
+
+namespace AlbeVio
+{
+    [ClassInterface(ClassInterfaceType.None)]
+    public class Fields: IFields
+    {
+        private List<IField> _FList;
+
+        public List<IField> FList
+        {
+            get
+            {
+                return _FList;
+            }
+
+            set
+            {
+                _FList = value;
+            }
+        }
+
+        private List<IField> _tList;
+
+        public List<IField> TList
+        {
+            get
+            {
+                return _tList;
+            }
+
+            set
+            {
+                _tList = value;
+            }
+        }
+        
+        public Fields()
+        {
+            FList = new List<IField>();
+            TList = new List<IField>();
+            // One entry per enumTables value, all starting at 0, so every table name is findable
+            // from construction on.
+            IEnumerator enumerator = Enum.GetValues(typeof(AlbeVio.enumTables)).GetEnumerator();
+            try
+            {
+                while (enumerator.MoveNext())
+                {
+                    AlbeVio.enumTables enumTable = (AlbeVio.enumTables)enumerator.Current;
+                    TList.Add(new Field()
+                    {
+                        Name = enumTable.ToString(),
+                        Value = 0,
+                    });
+                }
+            }
+            finally
+            {
+                // The array enumerator is not always IDisposable, so the cast may give null and
+                // Dispose is skipped.
+                IDisposable disposable = enumerator as IDisposable;
+                disposable?.Dispose();
+            }
+        }
+
+        public void Add(AlbeVio.IField field)
+        {
+            // Duplicates are kept; lookup returns the first match by name.
+            this.FList.Add(field);
+        }
+
+        public void AddList(List<IField> fields)
+        {
+        }
+
+        public IField DBFieldByName(string FieldName)
+        {
+            IField CurrentField = FindField(FieldName);
+
+            return CurrentField;
+        }
+
+        public IField FindField(string FieldName)
+        {
+            // Names of enumTables members resolve only against TList, even if FList holds an entry
+            // with the same name; other names go to FList.
+            if (Enum.GetNames(typeof(enumTables)).Any(enumVal => enumVal == FieldName))
+            {
+                try
+                {
+                    // FindIndex gives -1 when no entry matches, so the indexer throws and the
+                    // catch turns that into null.
+                    return TList[TList.FindIndex(p => p.Name == FieldName)];
+                }
+                catch (Exception ex)
+                {
+                    return null;
+                }
+            }
+            else
+            {
+                // Null input matches no enum name and no entry here unless an added field has a
+                // null Name.
+                if (FList.FindIndex(p => p.Name == FieldName) != -1)
+                {
+                    try
+                    {
+                        return FList[FList.FindIndex(p => p.Name == FieldName)];
+                    }
+                    catch (Exception ex)
+                    {
+                        return null;
+                    }
+                }
+                else
+                {
+                    return null;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,158 @@
+using System;
+using System.Runtime.InteropServices;
+using System.IO;
+using System.Security.Cryptography;
+using Microsoft.Win32;
+using System.Text;
+using System.Management;
+
+namespace AlbeVio
+{
+    [ClassInterface(ClassInterfaceType.None)]
+    public class VelmevikApplication : IVelmevikApplication
+    {
+        public static bool isLogin;
+        public VelmevikApplication()
+        {
+            objSqlServerDAL = SqlServerDAL.GetInstance();
+        }
+
+        public bool ActivationCheck()
+        {
+            RegistryKey rKey = Registry.CurrentUser.OpenSubKey("software\\calnoro\\barpaso", true);
+            string alanVal = string.Empty;
+            try
+            {
+                alanVal = (string)rKey.GetValue("Status");
+                if (rKey != null)
+                    rKey.Close();
+            }
+            catch (Exception exc)
+            {
+                return false;
+            }
+            if (alanVal != null)
+            {
+                if (alanVal == "")
+                {
+                    return false;
+                }
+            }
+            else
+            {
+                return false;
+            }
+
+
+            DesDecryptor enDeType = new DesDecryptor();
+
+            enDeType.desKey = "<DES_KEY>";
+            enDeType.desIv = "<DES_IV>";
+
+            Func<string, string> GetDiskSerial = getDiskId;
+            Func<string, string> DeCrypt = enDeType.Decrypt;
+
+            try
+            {
+                if (GetDiskSerial("eh").Equals(DeCrypt(alanVal)))
+                {
+                    return true;
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            catch (Exception exc)
+            {
+                return false;
+            }
+        }
+
+        public void Close()
+        {
+            objSqlServerDAL.Dispose();
+        }
+
+        public bool isConnection()
+        {
+            bool isCon = objSqlServerDAL.isConnection();
+            return isCon;
+        }
+
+        public void ConnectionEx(string Username, string Password, string Databasename, string Servername)
+        {
+            objSqlServerDAL.ConnectionEx(Username, Password, Databasename, Servername);
+        }
+
+        public int putData(string Query)
+        {
+            int affecCount = objSqlServerDAL.PutDataTable(Query);
+            return affecCount;
+        }
+
+        private string getDiskId(string strDrive = null)
+        {
+            if ((strDrive==null) || (strDrive==""))
+            {
+                strDrive ="C";
+            }
+            ManagementObject disk = new ManagementObject(@"win32_logicaldisk.deviceid=""" + strDrive + @":""");
+            disk.Get();
+            return disk["VolumeSerialNumber"].ToString();
+        }
+
+        private string abc { get; set; }
+
+        public void setdeger(string b)
+        {
+            abc = b;
+        }
+
+        public string getDeger
+        {
+            get { return abc; }
+            set { abc = value; }
+        }
+
+        public int getMajorVersion
+        {
+            get { return 2; }
+        }
+
+
+        public int getMinorVersion
+        {
+            get { return 30; }
+        }
+
+        public IData NewDataObject(DataObjectType DataType)
+        {
+            IData p_aris = new Data(DataType);
+            return p_aris;
+        }
+
+        public static SqlServerDAL objSqlServerDAL;
+
+        private sealed class DesDecryptor
+        {
+            public string desKey;
+            public string desIv;
+
+            internal string Decrypt(string cryptedString)
+            {
+                byte[] keyBytes = Encoding.ASCII.GetBytes(desKey);
+                byte[] ivBytes = Encoding.ASCII.GetBytes(desIv);
+                if (String.IsNullOrEmpty(cryptedString))
+                {
+                    throw new ArgumentNullException("cryptedString");
+                }
+                DESCryptoServiceProvider cryptoProvider = new DESCryptoServiceProvider();
+                MemoryStream memoryStream = new MemoryStream(Convert.FromBase64String(cryptedString));
+                CryptoStream cryptoStream = new CryptoStream(memoryStream, cryptoProvider.CreateDecryptor(keyBytes, ivBytes), CryptoStreamMode.Read);
+                StreamReader reader = new StreamReader(cryptoStream);
+                return reader.ReadToEnd();
+            }
+        }
+    }
+}

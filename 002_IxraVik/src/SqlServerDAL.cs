@@ -1,0 +1,334 @@
+namespace IxraVik
+{
+	using System;
+	using System.Data;
+	using System.Data.SqlClient;
+	using System.Diagnostics;
+
+	public class SqlServerDAL
+	{
+		private bool transaction;
+		private Setting setting;
+		/// <summary>
+		/// The instance shared through GetInstance. Dispose clears it so the next call builds a
+		/// fresh one.
+		/// </summary>
+		private static SqlServerDAL objSqlServerDAL;
+		private SqlConnection objSqlConnection;
+		private DataSet objDataSet;
+
+		[DebuggerHidden]
+		private SqlServerDAL()
+		{
+			setting = new Setting();
+			this.objSqlConnection = new SqlConnection();
+		}
+
+		[DebuggerHidden]
+		public SqlServerDAL(string connString)
+		{
+			this.objSqlConnection = new SqlConnection(connString);
+			setting = new Setting();
+		}
+
+		[DebuggerHidden]
+		public static SqlServerDAL GetInstance()
+		{
+			// No locking, so two threads calling this at the same moment can each create an
+			// instance.
+			if (objSqlServerDAL == null)
+			{
+				objSqlServerDAL = new SqlServerDAL();
+			}
+			return objSqlServerDAL;
+		}
+
+		[DebuggerHidden]
+		public SqlConnection GetConnection()
+		{
+			SqlConnection result;
+			// Returns null unless the connection is open, so callers must call Open first.
+			if (this.objSqlConnection.State == ConnectionState.Open)
+			{
+				result = this.objSqlConnection;
+			}
+			else
+			{
+				result = null;
+			}
+			return result;
+		}
+
+		public Setting GetDefinition
+		{
+			[DebuggerHidden]
+			get
+			{
+				return this.setting;
+			}
+		}
+
+		[DebuggerHidden]
+		public string getConnString()
+		{
+			return this.setting.Db.ToString();
+		}
+
+		[DebuggerHidden]
+		public DataSet GetDataShema()
+		{
+			return this.objDataSet;
+		}
+
+		[DebuggerHidden]
+		public void Connection(string Username, string Password, string Databasename, string Servername)
+		{
+			TConnInfo Conn = default(TConnInfo);
+			Conn.Name = Username;
+			Conn.Password = Password;
+			Conn.DatabaseName = Databasename;
+			Conn.ServerName = Servername;
+			this.setting.Db = Conn;
+			// Keeps the stored settings and the live connection string in step. SqlConnection only
+			// accepts a new string while it is closed.
+			this.objSqlConnection.ConnectionString = this.setting.Db.ToString();
+		}
+
+		[DebuggerHidden]
+		public bool Open()
+		{
+			try
+			{
+				// Only a closed connection is opened; any other state is left alone. Any exception
+				// is swallowed, and the result below comes from the state alone.
+				if (this.objSqlConnection.State == ConnectionState.Closed)
+				{
+					this.objSqlConnection.Open();
+				}
+			}
+			catch (Exception)
+			{
+			}
+			bool result;
+			if (this.objSqlConnection.State == ConnectionState.Open)
+			{
+				result = true;
+			}
+			else
+			{
+				result = false;
+			}
+			return result;
+		}
+
+		[DebuggerHidden]
+		public bool isConnection()
+		{
+			bool result;
+			if (this.objSqlConnection.State == ConnectionState.Open)
+			{
+				result = true;
+			}
+			else
+			{
+				result = false;
+			}
+			return result;
+		}
+
+		[DebuggerHidden]
+		public void Dispose()
+		{
+			try
+			{
+				if (this.objSqlConnection.State != ConnectionState.Closed)
+				{
+					this.objSqlConnection.Close();
+				}
+				// Also clears the shared instance, even when Dispose was called on an object built
+				// with the public constructor.
+				objSqlServerDAL = null;
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		[DebuggerHidden]
+		public void BeginTransaction()
+		{
+            // The returned SqlTransaction is not stored. Commands here are built without it, and
+            // SqlClient rejects commands on a connection that has a pending transaction unless the
+            // command is given that transaction.
+            this.objSqlConnection.BeginTransaction();
+            this.transaction = true;
+		}
+
+		[DebuggerHidden]
+		public DataTable GetDataTable(string Query)
+		{
+			DataTable Table = new DataTable();
+			try
+			{
+                // A null return means a SqlException occurred. Other exceptions, such as a closed
+                // connection, still propagate.
+                Table.Load( new SqlCommand(Query, this.objSqlConnection).ExecuteReader() );
+			}
+			catch (SqlException)
+			{
+				DataTable result = null;
+				return result;
+			}
+			return Table;
+		}
+
+		[DebuggerHidden]
+		public string GetDataTable_(string Query)
+		{
+			DataTable Table = new DataTable();
+			try
+			{
+				Table.Load(new SqlCommand(Query, this.objSqlConnection).ExecuteReader());
+			}
+			catch (SqlException ex)
+			{
+				string result = ex.Message;
+				return result;
+			}
+			// An empty string means success, and the table is discarded. On failure the SQL error
+			// message is returned instead.
+			return "";
+		}
+
+		[DebuggerHidden]
+		public DataTable GetDataTable(string Query, SqlConnection SqlConn, SqlTransaction SqlTrans)
+		{
+			DataTable Table = new DataTable();
+			try
+			{
+				Table.Load(new SqlCommand(Query, SqlConn, SqlTrans).ExecuteReader());
+			}
+			catch (SqlException)
+			{
+				DataTable result = null;
+				return result;
+			}
+			return Table;
+		}
+
+		[DebuggerHidden]
+		public DataTable GetDataTable(string Query, params SqlParameter[] myParamArray)
+		{
+			DataTable Table = new DataTable();
+			SqlCommand SqlCom = new SqlCommand(Query, this.objSqlConnection);
+			// A null array adds no parameters. A SqlParameter already held by another command's
+			// collection makes Add throw.
+			if (myParamArray != null)
+			{
+				int i = 0;
+				SqlParameter[] param = myParamArray;
+				for (; i < param.Length; i++)
+				{
+					SqlParameter Param = param[i];
+					SqlCom.Parameters.Add(Param);
+				}
+			}
+			try
+			{
+				Table.Load(SqlCom.ExecuteReader());
+			}
+			catch (SqlException)
+			{
+				DataTable result = null;
+				return result;
+			}
+			return Table;
+		}
+
+		[DebuggerHidden]
+		public int PutDataTable(string Query)
+		{
+			SqlCommand SqlCom = new SqlCommand(Query, this.objSqlConnection);
+			try
+			{
+				SqlCom.ExecuteNonQuery();
+				// Returns 1 on success, not the rows-affected count, unlike the overloads that
+				// return ExecuteNonQuery directly.
+				return 1;
+			}
+			catch (SqlException)
+			{
+				int result = -1;
+				return result;
+			}
+			finally
+			{
+				SqlCom.Dispose();
+			}
+		}
+
+		[DebuggerHidden]
+		public int PutDataTable(string Query, SqlConnection SqlConn, SqlTransaction SqlTrans)
+		{
+			try
+			{
+				return new SqlCommand(Query, SqlConn, SqlTrans).ExecuteNonQuery();
+			}
+			catch (SqlException)
+			{
+				int result = -1;
+				return result;
+			}
+		}
+
+		[DebuggerHidden]
+		public int PutDataTable(string Query, params SqlParameter[] myParamArray)
+		{
+			SqlCommand SqlCom = new SqlCommand(Query, this.objSqlConnection);
+			int result2;
+			if (myParamArray != null)
+			{
+				int i = 0;
+				SqlParameter[] param = myParamArray;
+				for (; i < param.Length; i++)
+				{
+					SqlParameter Param = param[i];
+                    SqlCom.Parameters.Add( Param );
+				}
+			}
+			try
+			{
+				// Executed through ExecuteScalar, so the scalar value is discarded. Success is
+				// reported as 1.
+				SqlCom.ExecuteScalar();
+				result2 = 1;
+			}
+			catch (SqlException)
+			{
+				result2 = -1;
+			}
+			finally
+			{
+				SqlCom.Dispose();
+			}
+			return result2;
+		}
+
+		[DebuggerHidden]
+		public int PutDataTable(string Query, SqlCommand Command)
+		{
+			try
+			{
+				// Query is ignored here; only Command runs. Returns rows affected, or -1 on
+				// SqlException, and -1 is also what ExecuteNonQuery returns for statements that
+				// report no row count.
+				return Command.ExecuteNonQuery();
+			}
+			catch (SqlException)
+			{
+				int result = -1;
+				return result;
+			}
+		}
+	}
+}
