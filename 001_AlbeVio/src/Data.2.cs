@@ -246,7 +246,7 @@ namespace AlbeVio
 
             foreach (IFields item in secilendelTotLines)
             {
-                totals.TotalPromotions += (double)item.Fields(AccessGate.Strings.lELFS242Y(1290)).Value;
+                totals.TotalPromotions += (double)item.DBFieldByName(AccessGate.Strings.lELFS242Y(1290)).Value;
             }
 
             // This must run last, after every line has updated the running totals.

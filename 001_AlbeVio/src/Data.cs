@@ -26,8 +26,7 @@ namespace AlbeVio
         }
 
         /// <summary>
-        /// Read-only. No code shown here sets errorInfo, so this returns null until something
-        /// assigns it.
+        /// Read-only. Post sets it when an insert fails; it is null until then.
         /// </summary>
         public string ErrorMessage
         {
@@ -114,7 +113,7 @@ namespace AlbeVio
                 var dataString = new Field();
                 dataString.Name = dc.ColumnName;
                 dataString.Value = DBNull.Value;
-                dataString.DataType = dc.DataType;
+                dataString.Type = dc.DataType;
                 DataFields.Add(dataString);
             }
 

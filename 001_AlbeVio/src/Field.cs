@@ -21,6 +21,14 @@ namespace AlbeVio
 			}
 		}
 		
+		public System.Collections.Generic.IEnumerable<IFields> FirstLines
+		{
+			get
+			{
+				return this.Lines.GetFields();
+			}
+		}
+		
 		private object Value_ = null;
 		
 		private AlbeVio.IDataFields DataFields = null;

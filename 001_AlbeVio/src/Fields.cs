@@ -75,6 +75,15 @@ namespace AlbeVio
 
         public void AddList(List<IField> fields)
         {
+            this.FList.AddRange(fields);
+        }
+
+        public IField this[string FieldName]
+        {
+            get
+            {
+                return DBFieldByName(FieldName);
+            }
         }
 
         public IField DBFieldByName(string FieldName)

@@ -81,6 +81,11 @@ namespace AlbeVio
             return this.objDataSet;
         }
 
+        public DataTable selectDataTable(int index)
+        {
+            return this.objDataSet.Tables[index];
+        }
+
         public int SetDataShema()
         {
             this.objDataSet = new DataSet();

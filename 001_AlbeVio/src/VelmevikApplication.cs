@@ -85,6 +85,13 @@ namespace AlbeVio
             objSqlServerDAL.ConnectionEx(Username, Password, Databasename, Servername);
         }
 
+        public bool LoginEx(string Username, string Password, int Firmnum, int Firmdnmnum, int Reserved)
+        {
+            objSqlServerDAL.Open();
+            isLogin = objSqlServerDAL.Login(Username, Password, Firmnum, Firmdnmnum);
+            return isLogin;
+        }
+
         public int putData(string Query)
         {
             int affecCount = objSqlServerDAL.PutDataTable(Query);

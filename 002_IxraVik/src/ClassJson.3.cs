@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using Newtonsoft.Json;
 using System.Data.SqlClient;
-using GalraviaObjects;
 using System.Runtime.CompilerServices;
 
 namespace IxraVik
@@ -86,7 +85,7 @@ namespace IxraVik
                         {
                             Dictionary<string, object> record = new Dictionary<string, object>();
                             foreach (DataColumn column in dataRow.Table.Columns)
-                                record.Add((string)ToKeyString(column.ColumnName), dataRow[column]);
+                                record.Add((string)TrimText(column.ColumnName), dataRow[column]);
 
                             List<Dictionary<string, object>> lines = new List<Dictionary<string, object>>();
                             // A null key value becomes an empty string in string.Concat, so the
@@ -145,7 +144,7 @@ namespace IxraVik
                         {
                             Dictionary<string, object> row = new Dictionary<string, object>();
                             foreach (DataColumn column in dataRow.Table.Columns)
-                                row.Add((string)ToKeyString(column.ColumnName), dataRow[column]);
+                                row.Add((string)TrimText(column.ColumnName), dataRow[column]);
                             rows.Add(row);
                         }
 

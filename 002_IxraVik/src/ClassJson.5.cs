@@ -514,6 +514,17 @@ namespace IxraVik
             // 0.
             return Int32.Parse((string)o);
         }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static RuntimeTypeHandle GetTypeHandle(int token)
+        {
+            // The type with this metadata token in this module.
+            return typeof(ClassJson).Module.ResolveType(token).TypeHandle;
+        }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static Type GetTypeFromHandle(RuntimeTypeHandle o)
+        {
+            return Type.GetTypeFromHandle(o);
+        }
 
 
     }

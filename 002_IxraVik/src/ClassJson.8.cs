@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Data.SqlClient;
 using Utilities;
-using BarposObjects;
 using AlbeVio;
 
 using System.Data;

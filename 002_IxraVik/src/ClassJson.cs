@@ -38,7 +38,7 @@ namespace IxraVik
 
         public ClassJson()
         {
-            sqlserverdal = GetDataAccess();
+            sqlserverdal = (SqlServerDAL)GetDataAccess();
             info = new infoBar();
 
             // Without connection settings the constructor returns early, leaving isLogin at its

@@ -1,4 +1,3 @@
-using BarposObjects;
 using System.Configuration;
 using System.Linq;
 using System.Data.SqlClient;
