@@ -102,7 +102,7 @@ namespace AlbeVio
 
                 Boolean a = dc.ColumnName == "linetype";
 
-                Boolean c = dc.ColumnName == "r_action";
+                Boolean c = dc.ColumnName == "lineno";
 
 
                 if (a || c)

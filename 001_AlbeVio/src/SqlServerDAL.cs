@@ -91,7 +91,7 @@ namespace AlbeVio
             this.objDataSet = new DataSet();
             foreach (enumTables enumTable in Enum.GetValues(typeof(enumTables)))
             {
-                String query2 = "SELECT * FROM LG_" + this.setting.FirmInfo.DBNAME + "_" + this.LogoTable(enumTable.ToString(), false);
+                String query2 = "SELECT * FROM " + this.setting.FirmInfo.DBNAME + ".." + this.LogoTable(enumTable.ToString(), false);
                 DataTable dataTable = new DataTable(enumTable.ToString());
                 dataTable.Load(new SqlCommand(query2, this.objSqlConnection).ExecuteReader());
                 try
@@ -116,7 +116,7 @@ namespace AlbeVio
             DataRow dataRow;
             TFirmInfo firmInfo = new TFirmInfo();
             firmInfo.Firmnr = string.Empty;
-            dataRow = GetDataTable("SELECT LOGICALREF FROM L_CAPIUSER WHERE NR = '" + Firmnum.ToString()).Rows[0];
+            dataRow = GetDataTable("SELECT MAJVERSNR, MINVERSNR, DBNAME FROM L_CAPIFIRM WHERE NR = " + Firmnum.ToString()).Rows[0];
             if (dataRow != null)
             {
                 firmInfo.Firmnr = Firmnum.ToString().PadLeft(3, '0');
