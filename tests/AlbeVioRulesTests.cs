@@ -43,7 +43,7 @@ namespace Tests
             Assert.Equal("second", back[1].Name);
 
             DataTable empty = new List<Item>().ToDataTable();
-            Assert.Equal(0, empty.Columns.Count);
+            Assert.Empty(empty.Columns);
             Assert.Empty(empty.ToCollection<Item>());
         }
 
