@@ -8,7 +8,7 @@ CREATE TABLE L_CAPIUSERLINE (FIRM smallint, FIRMLINE smallint, INVENNO smallint,
 
 CREATE TABLE LG_001_01_INVOICE (LOGICALREF int IDENTITY(1,1), FICHENO varchar(17), DATE_ datetime NOT NULL);
 CREATE TABLE LG_001_01_STFICHE (LOGICALREF int IDENTITY(1,1));
-CREATE TABLE LG_001_01_STLINE (LOGICALREF int IDENTITY(1,1), INVOICEREF int, AMOUNT float, PRICE float);
+CREATE TABLE LG_001_01_STLINE (LOGICALREF int IDENTITY(1,1), INVOICEREF int, AMOUNT float CHECK (AMOUNT >= 0), PRICE float);
 CREATE TABLE LV_001_pos_transaction (LOGICALREF int IDENTITY(1,1));
 CREATE TABLE LV_001_pos_transaction_line (LOGICALREF int IDENTITY(1,1), sequence int, systemupdated int, linetype int,
     [lineno] int, r_action int, logref int, rel_logref int);
