@@ -31,7 +31,7 @@ namespace IxraVik
             {
                 dtPaperSetting = sqlserverdal.GetDataTable(
                     "Select P.[PaperSettingID],P.[HeightPaperCm],P.[WidthPaperCm],U.[UnitName] From [tPaperSetting] P, [mUnit] U " +
-                    "WHERE P.[IDUnit]=U.[IDUnit] AND P.[StatusActive]={0}",
+                    "WHERE P.[IDUnit]=U.[IDUnit] AND P.[StatusActive]=@0",
                     new SqlParameter[] { new SqlParameter("0", 1) });
             }
 

@@ -161,6 +161,8 @@ namespace IxraVik
                 {
                     cmd.Parameters.AddWithValue("@MACHINEID", machineId);
 
+                    cmd.Parameters.AddWithValue("@WHENMOD", DateTime.Now);
+
                     cmd.Parameters.AddWithValue("@ACTION", msg);
 
                     cmd.ExecuteNonQuery();
@@ -199,6 +201,8 @@ namespace IxraVik
                         // unprocessed row keyed by its MACHINEID, tagged with nr.
                         owner.sqlserverdal.PutDataTable("INSERT INTO TABLE_STREAM_JSON(ID,FIRMNR,DONEMNR,ISNUMBER,JSONSTREAM,PROCESSED,DATEINSERTED) VALUES(@ID,@FIRMNR,@DONEMNR,@ISNUMBER,@JSONSTREAM,@PROCESSED,@DATEINSERTED)",
                         new SqlParameter("@ID", dr["MACHINEID"]),
+                        new SqlParameter("@FIRMNR", firmnr),
+                        new SqlParameter("@DONEMNR", Donemnr),
                         new SqlParameter("@ISNUMBER", nr),
                         new SqlParameter("@JSONSTREAM", bytes),
                         new SqlParameter("@PROCESSED", false),

@@ -36,14 +36,14 @@ namespace IxraVik
         }
 
         /// <summary>
-        /// One cycle: the transfer, then the notifications when the settings ask for them. A
+        /// One cycle: the transfer, then the notifications when the settings ask for them, each
+        /// failure logged through WriteLogEntry; the service's own event log records the cycle. A
         /// cycle still running makes the next one wait.
         /// </summary>
         private void RunCycle(object sender, ElapsedEventArgs e)
         {
             lock (classJson)
             {
-                ClassJson.WriteLogEntry("Transfer cycle started.", EventLogEntryType.Information);
                 try
                 {
                     classJson.Start();
@@ -64,6 +64,7 @@ namespace IxraVik
                         ClassJson.WriteLogEntry("Notifitication: " + ex.Message, EventLogEntryType.Error);
                     }
                 }
+                EventLog.WriteEntry("Transfer cycle ran.", EventLogEntryType.Information);
             }
         }
 
