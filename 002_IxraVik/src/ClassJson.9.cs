@@ -42,7 +42,7 @@ namespace IxraVik
             internal int TransferDocument(object json)
             {
                 JObject document = (JObject)json;
-                object data = NewDataObject2(owner.barCom, (DataObjectType)Enum.Parse(typeof(DataObjectType), (string)document["DataObjectType"]));
+                object data = NewDocument(document);
                 CreateNew(data);
                 object fields = GetDataFields(data);
                 SetJsonFields(fields, (JObject)document["DataFields"]);
@@ -70,6 +70,14 @@ namespace IxraVik
             }
 
             /// <summary>
+            /// A new library document of the queued document's DataObjectType.
+            /// </summary>
+            private object NewDocument(JObject document)
+            {
+                return NewDataObject2(owner.barCom, (DataObjectType)Enum.Parse(typeof(DataObjectType), (string)document["DataObjectType"]));
+            }
+
+            /// <summary>
             /// Each value is converted to its field's column type; a JSON null becomes DBNull.
             /// </summary>
             private static void SetJsonFields(object fields, JObject values)
@@ -89,7 +97,7 @@ namespace IxraVik
             internal bool HasResultRows(object json)
             {
                 JObject document = (JObject)json;
-                Data data = (Data)NewDataObject2(owner.barCom, (DataObjectType)Enum.Parse(typeof(DataObjectType), (string)document["DataObjectType"]));
+                Data data = (Data)NewDocument(document);
                 AlbeVio.SqlServerDAL library = AlbeVio.SqlServerDAL.GetInstance();
                 List<string> conditions = new List<string>();
                 List<SqlParameter> parameters = new List<SqlParameter>();
