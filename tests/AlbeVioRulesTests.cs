@@ -19,6 +19,7 @@ namespace Tests
         {
             Data data = new Data(DataObjectType.doSalesInvoice);
             Assert.Equal(2.35, data.RoundToNearest(2.345, 2), 10);
+            Assert.Equal(-2.35, data.RoundToNearest(-2.345, 2), 10);
             Assert.Equal(2.34, data.RoundToNearest(2.344, 2), 10);
             Assert.Equal(2.3, data.RoundToNearest(2.3, 2));
         }

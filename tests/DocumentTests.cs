@@ -47,6 +47,8 @@ namespace Tests
         {
             IData invoice = standIn.LogIn().NewDataObject(DataObjectType.doSalesInvoice);
             invoice.New();
+            invoice.DataFields.DBFieldByName("FICHENO").Value = "FIRST";
+            invoice.New();
             Fields fields = (Fields)invoice.DataFields;
             Assert.Equal(new[] { "LOGICALREF", "FICHENO", "DATE_" }, fields.FList.Select(f => f.Name));
             Assert.All(fields.FList, f => Assert.Equal(DBNull.Value, f.Value));

@@ -193,7 +193,7 @@ namespace AlbeVio
                 double vatRate = (double)fields[AccessGate.Strings.lELFS242Y(1068)].Value;
                 // Group tax bases by rate. Each rate should have at most one row, and a new row is
                 // added only when no existing row matches.
-                foreach (DataRow rw in totals.VatGroup.Select(AccessGate.Strings.lELFS242Y(1054) + vatRate.ToString()))
+                foreach (DataRow rw in totals.VatGroup.Select(AccessGate.Strings.lELFS242Y(1054) + vatRate.ToString(System.Globalization.CultureInfo.InvariantCulture)))
                 {
                     rw[AccessGate.Strings.lELFS242Y(1078)] = (double)rw[AccessGate.Strings.lELFS242Y(1100)] + (double)fields[AccessGate.Strings.lELFS242Y(1122)].Value;
                     containsKey = true;

@@ -27,10 +27,10 @@ namespace AlbeVio
 
                 bool chk = ch == 5;
 
-                // Only a next digit of exactly 5 is bumped up by hand here. Other cases are left
-                // to Math.Round.
+                // Only a next digit of exactly 5 is bumped by hand here, away from zero. Other
+                // cases are left to Math.Round.
                 if (chk)
-                    results = c + (1.0 / System.Math.Pow(10, digits));
+                    results = c + System.Math.Sign(number) * (1.0 / System.Math.Pow(10, digits));
                 else
                     results = System.Math.Round(number, digits);
             }

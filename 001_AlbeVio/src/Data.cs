@@ -108,6 +108,8 @@ namespace AlbeVio
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void New()
         {
+            // Each call starts a fresh record, so its fields are the ones found by name.
+            DataFields = new Fields();
             foreach (DataColumn dc in table.Columns)
             {
                 var dataString = new Field();

@@ -290,10 +290,11 @@ namespace AlbeVio
             }
         }
 
-        public void BeginTransaction()
+        public SqlTransaction BeginTransaction()
         {
             SqlTransaction sqltransaction = this.objSqlConnection.BeginTransaction();
             transaction = true;
+            return sqltransaction;
         }
 
         private string TersCevir(string s)
@@ -309,7 +310,7 @@ namespace AlbeVio
         {
             string result;
             char c = '\0';
-            int index = 0;
+            int index = no.Length;
             char[] array = this.TersCevir(no).ToCharArray();
             for (int num = 0; num < no.Length; num++)
             {
@@ -340,6 +341,10 @@ namespace AlbeVio
             }
 
             result = this.TersCevir(new string(array));
+            // Every position carried over, as in "999" or "ZZ", so the number grows by a leading
+            // "1" or "A".
+            if (index == array.Length && index > 0)
+                result = (array[index - 1] == '0' ? "1" : "A") + result;
 
             return result;
         }
