@@ -2,7 +2,7 @@
 CREATE TABLE tPaperSetting (PaperSettingID int, HeightPaperCm float, WidthPaperCm float, IDUnit int, StatusActive bit);
 CREATE TABLE mUnit (IDUnit int, UnitName nvarchar(20));
 CREATE TABLE mOutlet (OutletID int, OutletCode int, OutletPrinterPath nvarchar(260));
-CREATE TABLE Print_Scheduler (TimePrint nvarchar(19), StatusActive bit);
+CREATE TABLE Print_Scheduler (OutletID int, TimePrint nvarchar(19), StatusActive bit);
 CREATE TABLE tCashierQueueEnd (KodeQueue nvarchar(20), OutletID int, ClosingDate datetime, ClosingTime datetime, StatusPrintJson bit, DateUpdate datetime);
 CREATE TABLE tTransferCashierJSONMobile (IDTransferJSON int IDENTITY(1,1), OutletID int, KodeQueue nvarchar(20), ClosingTime datetime);
 CREATE TABLE Log_Print (PrintType int, StatusActive bit);
@@ -11,7 +11,7 @@ CREATE TABLE Print_Log (PrintLogID int IDENTITY(1,1), OutletID int, PrintType nv
 CREATE TABLE tTransferData (IDTransfer int, OutletID int, CreatedTime float, DateCreated datetime, IDStatus nvarchar(1), StatusActive bit);
 CREATE TABLE tTransferCashierJSON (IDTransfer int, OutletID int, CreatedTime float, Data nvarchar(4000), StatusActive bit);
 CREATE TABLE GALRAVIA_DEVICESTATU (MACHINEID nvarchar(50), FIRMNR smallint, DONEMNR smallint, WHENMOD datetime, ACTION nvarchar(200));
-CREATE TABLE TABLE_STREAM_JSON (ID nvarchar(50), FIRMNR smallint, DONEMNR smallint, ISNUMBER int, JSONSTREAM image, PROCESSED bit, DATEINSERTED datetime);
+CREATE TABLE TABLE_STREAM_JSON (ID nvarchar(50) NOT NULL, FIRMNR smallint, DONEMNR smallint, ISNUMBER int, JSONSTREAM image, PROCESSED bit, DATEINSERTED datetime);
 GO
 -- Queues a closed cashier queue for the mobile transfer (flag 1: the cafe sales).
 CREATE PROCEDURE sptAddSalesTransferJSON @Flag int, @OutletID int, @KodeQueue nvarchar(20), @ClosingTime datetime

@@ -78,6 +78,25 @@ namespace Tests
         }
 
         [Fact]
+        public void BeginTransaction_HandsBackTheTransaction_WhoseWorkRollsBack()
+        {
+            standIn.LogIn();
+            SqlServerDAL dal = VelmevikApplication.objSqlServerDAL;
+            SqlTransaction albeVio = dal.BeginTransaction();
+            Assert.Equal(1, dal.PutDataTable("INSERT INTO L_NUMBERING (NUMBER, LASTFICHENO) VALUES (91, 'ROLLED')", dal.GetConnection(), albeVio));
+            albeVio.Rollback();
+            Assert.Equal(0, dal.SQLSingleReturnInt("SELECT COUNT(*) FROM L_NUMBERING WHERE NUMBER = 91"));
+
+            IxraVik.SqlServerDAL ixraVik = OpenIxraVik();
+            SqlTransaction transaction = ixraVik.BeginTransaction();
+            Assert.Equal(1, ixraVik.PutDataTable("INSERT INTO L_NUMBERING (NUMBER, LASTFICHENO) VALUES (92, 'ROLLED')", ixraVik.GetConnection(), transaction));
+            Assert.Single(ixraVik.GetDataTable("SELECT * FROM L_NUMBERING WHERE NUMBER = 92", ixraVik.GetConnection(), transaction).Rows);
+            transaction.Rollback();
+            Assert.Empty(ixraVik.GetDataTable("SELECT * FROM L_NUMBERING WHERE NUMBER = 92").Rows);
+            ixraVik.Dispose();
+        }
+
+        [Fact]
         public void DocumentNumbers_DrawnInARow_FollowEachOther()
         {
             standIn.LogIn();

@@ -51,14 +51,18 @@ namespace Tests
         }
 
         [Fact]
-        public void UpdateNumberFile_ReadsTheNextNumber_AndResetsAMissingFile()
+        public void UpdateNumberFile_ReadsTheNextNumber_StartsAMissingFile_AndKeepsAnUnreadableOne()
         {
             const string fileName = "tranServisSaticiRefNumara.txt";
             ClassJson.UpdateNumberFile("write", "41");
             Assert.Equal("00000042", ClassJson.UpdateNumberFile("read", null));
 
+            ClassJson.UpdateNumberFile("write", "4x");
+            Assert.Throws<FormatException>(() => ClassJson.UpdateNumberFile("read", null));
+            Assert.Equal("4x", File.ReadAllText(fileName));
+
             File.Delete(fileName);
-            Assert.Equal("1", ClassJson.UpdateNumberFile("read", null));
+            Assert.Equal("00000001", ClassJson.UpdateNumberFile("read", null));
             Assert.Equal("1", File.ReadAllText(fileName));
             File.Delete(fileName);
         }

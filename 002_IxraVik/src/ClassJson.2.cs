@@ -156,6 +156,8 @@ namespace IxraVik
                             else if (func())
                             {
                                 Type comType = GetTypeFromProgId(StringTable.Get(2592));
+                                // The object released for an earlier station is not used again.
+                                logoObject = null;
                                 try
                                 {
                                     // If creation fails, only a warning is written, and the null

@@ -72,6 +72,7 @@ namespace IxraVik
                     string tableName = string.Concat(new string[] { firmName, StringTable.GetString(4128), firmCode, StringTable.GetString(4148), kind });
                     string query = string.Concat(new string[] { StringTable.GetString(4154), tableName, StringTable.GetString(4186), firmCode, StringTable.GetString(4412), kind, StringTable.GetString(4448) });
                     DataTable table = (DataTable)GetDataTable2(sqlserverdal, query);
+                    bool sent = true;
 
                     if (kind == StringTable.GetString(4484))
                     {
@@ -123,7 +124,7 @@ namespace IxraVik
                             {
                                 // The same list instance is sent and then cleared, so saveRows
                                 // must finish with it before it returns.
-                                saveRows(Convert.ToInt16(firmCode), Convert.ToInt16(branchCode), records, kind);
+                                sent &= saveRows(Convert.ToInt16(firmCode), Convert.ToInt16(branchCode), records, kind);
                                 batchCount = 0;
                                 records.Clear();
                             }
@@ -133,7 +134,7 @@ namespace IxraVik
                         // 100, 100 and 50. With 200 rows, the counter is zero here and nothing
                         // more is sent.
                         if (records.Count != 0)
-                            saveRows(Convert.ToInt16(firmCode), Convert.ToInt16(branchCode), records, kind);
+                            sent &= saveRows(Convert.ToInt16(firmCode), Convert.ToInt16(branchCode), records, kind);
                         records = null;
                     }
 
@@ -151,22 +152,23 @@ namespace IxraVik
                         // All rows of this kind go in a single call, and the call is skipped when
                         // the table is empty.
                         if (rows.Count != 0)
-                            saveRows(Convert.ToInt16(firmCode), Convert.ToInt16(branchCode), rows, kind);
+                            sent &= saveRows(Convert.ToInt16(firmCode), Convert.ToInt16(branchCode), rows, kind);
                         rows = null;
                     }
 
                     // Each row is marked as transferred only after all of this kind's rows have
-                    // been sent. An exception while sending leaves the whole table unmarked for
-                    // the next run.
-                    foreach (DataRow dataRow in table.Rows)
-                    {
-                        sqlserverdal.PutDataTable(StringTable.GetString(6732), new SqlParameter[]
+                    // been sent. A failed save or an exception while sending leaves the whole
+                    // table unmarked for the next run.
+                    if (sent)
+                        foreach (DataRow dataRow in table.Rows)
                         {
-                            new SqlParameter(StringTable.GetString(6986), firmCode),
-                            new SqlParameter(StringTable.GetString(7002), kind),
-                            new SqlParameter(StringTable.GetString(7024), (int)dataRow[StringTable.GetString(7050)])
-                        });
-                    }
+                            sqlserverdal.PutDataTable(StringTable.GetString(6732), new SqlParameter[]
+                            {
+                                new SqlParameter(StringTable.GetString(6986), firmCode),
+                                new SqlParameter(StringTable.GetString(7002), kind),
+                                new SqlParameter(StringTable.GetString(7024), (int)dataRow[StringTable.GetString(7050)])
+                            });
+                        }
 
                     // The table is released before the next kind is queried.
                     table.Dispose();

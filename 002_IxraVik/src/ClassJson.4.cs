@@ -12,8 +12,8 @@ namespace IxraVik
     {
         /// <summary>
         /// For each outlet this syncs closed cashier queues and pending transfers into the JSON
-        /// transfer tables, then hands pending print logs to the saver and clears their flags. Any
-        /// exception goes to the caller and ends the outlet loop.
+        /// transfer tables, then hands pending print logs to the saver and clears their flags once
+        /// saved. Any exception goes to the caller and ends the outlet loop.
         /// </summary>
         public void Notifitication()
         {
@@ -48,7 +48,7 @@ namespace IxraVik
                 string strOutletID = foSO["OutletID"].ToString().PadLeft(3, '0');
                 string strOutletCode = foSO["OutletCode"].ToString().PadLeft(2, '0');
 
-                DataTable dtPrint = sqlserverdal.GetDataTable("SELECT [TimePrint] FROM [Print_Scheduler] WHERE [StatusActive]='1'",
+                DataTable dtPrint = sqlserverdal.GetDataTable("SELECT [TimePrint] FROM [Print_Scheduler] WHERE [StatusActive]='1' AND [OutletID]=@OutletID",
                     new SqlParameter[] { new SqlParameter("OutletID", strOutletID) });
 
                 // Only the first active schedule row is used. The cast needs TimePrint to be a
@@ -150,17 +150,15 @@ namespace IxraVik
                                     LogPrints.Add(LogPrint);
                                 }
 
-                                // The saver's bool result is ignored. The flags below are cleared
-                                // whatever it returns; only an exception from the saver skips the
-                                // clear.
-                                transfersDataAndPrint(Convert.ToInt16(strOutletID), Convert.ToInt16(strOutletCode), i, LogPrints);
-
+                                // The flags below are cleared only when the saver reports the
+                                // logs saved; a false result or an exception keeps them raised.
                                 // The reset covers every row of this outlet and print type with a
                                 // raised flag, not just the rows read above.
-                                sqlserverdal.PutDataTable("UPDATE Print_Log SET StatusPrint=0 WHERE OutletID=@OutletID AND PrintType=@PrintType",
-                                        new SqlParameter[] {
-                                            new SqlParameter("@OutletID", strOutletID),
-                                            new SqlParameter("@PrintType", strPrintType) });
+                                if (transfersDataAndPrint(Convert.ToInt16(strOutletID), Convert.ToInt16(strOutletCode), i, LogPrints))
+                                    sqlserverdal.PutDataTable("UPDATE Print_Log SET StatusPrint=0 WHERE OutletID=@OutletID AND PrintType=@PrintType",
+                                            new SqlParameter[] {
+                                                new SqlParameter("@OutletID", strOutletID),
+                                                new SqlParameter("@PrintType", strPrintType) });
                             }
                         }
                     }
@@ -259,13 +257,14 @@ namespace IxraVik
                                     LogPrints.Add(LogPrint);
                                 }
 
-                                transfersDataAndPrint(Convert.ToInt16(strOutletID), Convert.ToInt16(strOutletCode), i, LogPrints);
-
-                                // This reset has no TimePrinted filter.
-                                sqlserverdal.PutDataTable("UPDATE Print_Log SET StatusPrint=0 WHERE OutletID=@OutletID AND PrintType=@PrintType",
-                                        new SqlParameter[] {
-                                            new SqlParameter("@OutletID", strOutletID),
-                                            new SqlParameter("@PrintType", strPrintType) });
+                                // Like the read above, this reset covers only logs printed up to
+                                // the scheduled time.
+                                if (transfersDataAndPrint(Convert.ToInt16(strOutletID), Convert.ToInt16(strOutletCode), i, LogPrints))
+                                    sqlserverdal.PutDataTable("UPDATE Print_Log SET StatusPrint=0 WHERE OutletID=@OutletID AND PrintType=@PrintType AND TimePrinted<=@TimePrint",
+                                            new SqlParameter[] {
+                                                new SqlParameter("@OutletID", strOutletID),
+                                                new SqlParameter("@PrintType", strPrintType),
+                                                new SqlParameter("@TimePrint", strTimePrint) });
                             }
                         }
                     }
@@ -320,6 +319,10 @@ namespace IxraVik
             {
                 // Only the exception message is logged, without the stack trace.
                 insertLog(ex.Message, EventLogEntryType.Error);
+            }
+            finally
+            {
+                service.Dispose();
             }
         }
     }

@@ -45,9 +45,8 @@ namespace IxraVik
             // log entry leaves no trace.
             try
             {
-                // OpenOrCreate neither truncates nor appends, so each call writes from offset zero
-                // over the start of any existing content, and older text past the new end remains.
-                FileStream objFilestream = new FileStream("yazdir.txt", FileMode.OpenOrCreate, FileAccess.Write);
+                // Append creates the file when missing and adds each entry after the earlier ones.
+                FileStream objFilestream = new FileStream("yazdir.txt", FileMode.Append, FileAccess.Write);
                 StreamWriter objStreamWriter = new StreamWriter(objFilestream);
                 objStreamWriter.WriteLine(DateTime.Now);
                 objStreamWriter.WriteLine(msg);
@@ -93,13 +92,13 @@ namespace IxraVik
                 // For example, a file holding "41" returns "00000042".
                 dene = FormatFirmNumber(filenumber);
             }
-            catch
+            catch (FileNotFoundException)
             {
-                // Any read or parse failure, including a missing file or non-numeric text, resets
-                // the file to "1" and returns "1" unpadded, unlike the eight-digit form of the
-                // normal path.
+                // Only a missing file starts the counter at "1", returned in the same eight-digit
+                // form as the normal path; any other read or parse failure goes to the caller and
+                // leaves the stored counter alone.
                 File.WriteAllText(fileName, "1");
-                dene = "1";
+                dene = FormatFirmNumber("0");
             }
 
             return dene;

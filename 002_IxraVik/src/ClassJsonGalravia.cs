@@ -48,8 +48,8 @@ namespace IxraVik
                 bytes = (Byte[])(dr["IMAGECARD"]);
 
                 // Decoding the image only checks that the bytes form a valid image and throws
-                // otherwise; the decoded image is not kept.
-                Image.FromStream(new MemoryStream(bytes));
+                // otherwise; the decoded image is disposed at once.
+                Image.FromStream(new MemoryStream(bytes)).Dispose();
 
                 // The Base64 text is built from the raw column bytes, not a re-encoded image.
                 return Convert.ToBase64String(bytes);
@@ -123,6 +123,7 @@ namespace IxraVik
                 }
                 catch (Exception) { }
 
+                bool saved = true;
                 if (!(bytes == null))
                 {
                     // One copy of the same JSON bytes is written per device row matched by firm
@@ -131,19 +132,21 @@ namespace IxraVik
                                                                                 new SqlParameter("@FIRMNR", firmnr),
                                                                                 new SqlParameter("@DOMNR", Donemnr)).Rows)
                     {
-                        owner.sqlserverdal.PutDataTable(a.StringTable.ZZjUuhaX4(92298),
+                        if (owner.sqlserverdal.PutDataTable(a.StringTable.ZZjUuhaX4(92298),
                         new SqlParameter(a.StringTable.ZZjUuhaX4(92584), dr[a.StringTable.ZZjUuhaX4(92604)]),
                         new SqlParameter(a.StringTable.ZZjUuhaX4(92624), bytes),
                         new SqlParameter(a.StringTable.ZZjUuhaX4(92638), false),
                         new SqlParameter(a.StringTable.ZZjUuhaX4(92654), DateTime.Now),
                         new SqlParameter(a.StringTable.ZZjUuhaX4(92668), tableName)
-                        );
+                        ) == -1)
+                            saved = false;
                     }
 
                     bytes = null;
                 }
-                // Returns true whether or not anything was written.
-                return true;
+                // Returns false when an insert failed, else true, whether or not anything was
+                // written.
+                return saved;
             }
         }
 
@@ -191,6 +194,7 @@ namespace IxraVik
                     insertLog("TABLE_JSON_LOG", ex.Message);
                 }
 
+                bool saved = true;
                 if (!(bytes == null))
                 {
                     foreach (DataRow dr in owner.sqlserverdal.GetDataTable("SELECT * FROM GALRAVIA_DEVICESTATU WHERE FIRMNR = @FIRMNR AND DONEMNR = @DONEMNR",
@@ -199,7 +203,7 @@ namespace IxraVik
                     {
                         // Each device in GALRAVIA_DEVICESTATU for this firm and period gets its own
                         // unprocessed row keyed by its MACHINEID, tagged with nr.
-                        owner.sqlserverdal.PutDataTable("INSERT INTO TABLE_STREAM_JSON(ID,FIRMNR,DONEMNR,ISNUMBER,JSONSTREAM,PROCESSED,DATEINSERTED) VALUES(@ID,@FIRMNR,@DONEMNR,@ISNUMBER,@JSONSTREAM,@PROCESSED,@DATEINSERTED)",
+                        if (owner.sqlserverdal.PutDataTable("INSERT INTO TABLE_STREAM_JSON(ID,FIRMNR,DONEMNR,ISNUMBER,JSONSTREAM,PROCESSED,DATEINSERTED) VALUES(@ID,@FIRMNR,@DONEMNR,@ISNUMBER,@JSONSTREAM,@PROCESSED,@DATEINSERTED)",
                         new SqlParameter("@ID", dr["MACHINEID"]),
                         new SqlParameter("@FIRMNR", firmnr),
                         new SqlParameter("@DONEMNR", Donemnr),
@@ -207,12 +211,14 @@ namespace IxraVik
                         new SqlParameter("@JSONSTREAM", bytes),
                         new SqlParameter("@PROCESSED", false),
                         new SqlParameter("@DATEINSERTED", DateTime.Now)
-                        );
+                        ) == -1)
+                            saved = false;
                     }
                     bytes = null;
                 }
-                // Returns true even when serialization failed or no device matched.
-                return true;
+                // Returns false when an insert failed; true even when serialization failed or no
+                // device matched.
+                return saved;
             }
         }
     }

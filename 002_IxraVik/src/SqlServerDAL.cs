@@ -145,9 +145,10 @@ namespace IxraVik
 				{
 					this.objSqlConnection.Close();
 				}
-				// Also clears the shared instance, even when Dispose was called on an object built
-				// with the public constructor.
-				objSqlServerDAL = null;
+				// Clears the shared instance only when this is it; an object built with the public
+				// constructor leaves it in place.
+				if (objSqlServerDAL == this)
+					objSqlServerDAL = null;
 			}
 			catch (Exception)
 			{
@@ -155,13 +156,14 @@ namespace IxraVik
 		}
 
 		[DebuggerHidden]
-		public void BeginTransaction()
+		public SqlTransaction BeginTransaction()
 		{
-            // The returned SqlTransaction is not stored. Commands here are built without it, and
-            // SqlClient rejects commands on a connection that has a pending transaction unless the
-            // command is given that transaction.
-            this.objSqlConnection.BeginTransaction();
+            // The caller keeps the SqlTransaction: it commits or rolls it back, and hands it to the
+            // overloads that take one, since SqlClient rejects other commands on a connection that
+            // has a pending transaction.
+            SqlTransaction sqltransaction = this.objSqlConnection.BeginTransaction();
             this.transaction = true;
+            return sqltransaction;
 		}
 
 		[DebuggerHidden]
