@@ -27,7 +27,7 @@ namespace Tests
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             string arguments = string.Format("\"{0}\" {1} \"{2}\" \"{3}\" \"{4}\"", Path.Combine(root, "stubs/SqlServerStub/bin/Debug/net10.0/SqlServerStub.dll"),
-                port, Path.Combine(root, "001_AlbeVio/schema.sql"), Path.Combine(root, "002_IxraVik/schema.sql"), Path.Combine(root, "examples/AlbeVioExample/rows.sql"));
+                port, Path.Combine(root, "AlbeVio/schema.sql"), Path.Combine(root, "IxraVik/schema.sql"), Path.Combine(root, "examples/AlbeVioExample/rows.sql"));
             process = Process.Start(new ProcessStartInfo("dotnet", arguments) { UseShellExecute = false, RedirectStandardOutput = true });
             string line = process.StandardOutput.ReadLine();
             if (line == null || !line.Contains("listening"))

@@ -6,7 +6,7 @@ cd "$(dirname "$0")/../.."
 dotnet build stubs/SqlServerStub -nologo -v q >/dev/null
 dotnet build examples/AlbeVioExample -nologo -v q >/dev/null
 log=$(mktemp)
-dotnet stubs/SqlServerStub/bin/Debug/net10.0/SqlServerStub.dll 14330 001_AlbeVio/schema.sql examples/AlbeVioExample/rows.sql >"$log" 2>&1 &
+dotnet stubs/SqlServerStub/bin/Debug/net10.0/SqlServerStub.dll 14330 AlbeVio/schema.sql examples/AlbeVioExample/rows.sql >"$log" 2>&1 &
 stub=$!
 trap 'kill $stub; rm -f "$log"' EXIT
 until grep -q listening "$log"; do kill -0 $stub; sleep 0.2; done
