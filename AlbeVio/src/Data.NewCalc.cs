@@ -17,7 +17,7 @@ namespace AlbeVio
             IEnumerable<IFields> secilendelTotLines;
             int tableIndex;
             double brutWithDiscounts;
-            double lineTotalTaxless;
+            double roundedKdvTotal;
             double endirim;
             double satirIndirimToplam;
 
@@ -44,10 +44,10 @@ namespace AlbeVio
             endirim = 0;
             totals.InitVatGroupColumns();
 
-            tableIndex = 2;
+            tableIndex = (int)enumTables.STLINE;
             if (process == DataObjectType.doSalesOrderSlip || process == DataObjectType.doPurchOrderSlip)
             {
-                tableIndex = 9;
+                tableIndex = (int)enumTables.ORFLINE2;
             }
 
             // This is a deferred query, so it is evaluated again each time it is enumerated below.
@@ -207,7 +207,7 @@ namespace AlbeVio
                     totals.VatGroup.Rows.Add(newrow);
                 }
 
-                var kdvtotal = (double)0;
+                double kdvtotal = 0;
 
                 foreach (DataRow rw in totals.VatGroup.Rows)
                 {
@@ -216,16 +216,15 @@ namespace AlbeVio
                     kdvtotal += (double)rw[AccessGate.Strings.lELFS242Y(1208)] * ((double)rw[AccessGate.Strings.lELFS242Y(1230)] / 100);
                 }
 
-                // Despite the variable name, this holds the rounded VAT total across all groups.
-                lineTotalTaxless = RoundToNearest(kdvtotal, 2);
-                totals.ToplamKdv = lineTotalTaxless;
+                roundedKdvTotal = RoundToNearest(kdvtotal, 2);
+                totals.ToplamKdv = roundedKdvTotal;
 
                 // When the grouped VAT total exceeds the accumulated amount, the current line's
                 // field absorbs the difference. This keeps the document total consistent after
                 // per-line rounding.
-                if (lineTotalTaxless > totals.TotalForVatamnt)
+                if (roundedKdvTotal > totals.TotalForVatamnt)
                 {
-                    fields[AccessGate.Strings.lELFS242Y(1240)].Value = RoundToNearest((double)fields[AccessGate.Strings.lELFS242Y(1258)].Value + (lineTotalTaxless - totals.TotalForVatamnt), 2);
+                    fields[AccessGate.Strings.lELFS242Y(1240)].Value = RoundToNearest((double)fields[AccessGate.Strings.lELFS242Y(1258)].Value + (roundedKdvTotal - totals.TotalForVatamnt), 2);
                 }
 
                 if (totals.belgePerakende)

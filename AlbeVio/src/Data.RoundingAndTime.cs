@@ -14,22 +14,20 @@ namespace AlbeVio
 
             string temp = Convert.ToString(number);
 
-            if (temp.Length - (temp.LastIndexOf(Convert.ToString(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator)) + 1) > digits
-                && temp.LastIndexOf(Convert.ToString(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator)) != -1)
+            if (temp.Length - (temp.LastIndexOf(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator) + 1) > digits
+                && temp.LastIndexOf(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator) != -1)
             {
 
-                int i = temp.LastIndexOf(Convert.ToString(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator));
+                int i = temp.LastIndexOf(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator);
                 // c is the number cut to digits decimals, and last is the next digit. For example,
                 // 2.345 with 2 digits gives c 2.34 and last "5", so the result is 2.35.
                 double c = (double)Convert.ToDecimal(temp.Substring(0, i + digits + 1));
                 string last = temp.Substring(i + digits + 1, 1);
                 int ch = Convert.ToInt32(last);
 
-                bool chk = ch == 5;
-
                 // Only a next digit of exactly 5 is bumped by hand here, away from zero. Other
                 // cases are left to Math.Round.
-                if (chk)
+                if (ch == 5)
                     results = c + System.Math.Sign(number) * (1.0 / System.Math.Pow(10, digits));
                 else
                     results = System.Math.Round(number, digits);

@@ -33,8 +33,7 @@ namespace AlbeVio
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                var ret = errorInfo;
-                return ret;
+                return errorInfo;
             }
         }
 
@@ -57,45 +56,45 @@ namespace AlbeVio
                     case DataObjectType.doPurchDispatch:
                     case DataObjectType.doSalesDispatch:
                         {
-                            table = (DataTable)VelmevikApplication.objSqlServerDAL.selectDataTable(1);
+                            table = VelmevikApplication.objSqlServerDAL.selectDataTable((int)enumTables.STFICHE);
                             break;
                         }
 
                     case DataObjectType.doChqBill:
                     case DataObjectType.doChqReceipt:
                         {
-                            table = (DataTable)VelmevikApplication.objSqlServerDAL.selectDataTable(8);
+                            table = VelmevikApplication.objSqlServerDAL.selectDataTable((int)enumTables.CSROLL);
                             break;
                         }
 
                     case DataObjectType.doPurchInvoice:
                     case DataObjectType.doSalesInvoice:
                         {
-                            table = (DataTable)VelmevikApplication.objSqlServerDAL.selectDataTable(0);
+                            table = VelmevikApplication.objSqlServerDAL.selectDataTable((int)enumTables.INVOICE);
                             break;
                         }
 
                     case DataObjectType.doCQPnRoll:
                         {
-                            table = (DataTable)VelmevikApplication.objSqlServerDAL.selectDataTable(10);
+                            table = VelmevikApplication.objSqlServerDAL.selectDataTable((int)enumTables.CQPNROLL);
                             break;
                         }
 
                     case DataObjectType.doSafeDepositTrans:
                         {
-                            table = (DataTable)VelmevikApplication.objSqlServerDAL.selectDataTable(7);
+                            table = VelmevikApplication.objSqlServerDAL.selectDataTable((int)enumTables.KSLINES);
                             break;
                         }
 
                     case DataObjectType.doARAPVoucher:
                         {
-                            table = (DataTable)VelmevikApplication.objSqlServerDAL.selectDataTable(5);
+                            table = VelmevikApplication.objSqlServerDAL.selectDataTable((int)enumTables.CLFICHE);
                             break;
                         }
 
                     case DataObjectType.doDemand:
                         {
-                            table = (DataTable)VelmevikApplication.objSqlServerDAL.selectDataTable(16);
+                            table = VelmevikApplication.objSqlServerDAL.selectDataTable((int)enumTables.DEMANDFICHE);
                             break;
                         }
                 }
@@ -112,11 +111,11 @@ namespace AlbeVio
             DataFields = new Fields();
             foreach (DataColumn dc in table.Columns)
             {
-                var dataString = new Field();
-                dataString.Name = dc.ColumnName;
-                dataString.Value = DBNull.Value;
-                dataString.Type = dc.DataType;
-                DataFields.Add(dataString);
+                var field = new Field();
+                field.Name = dc.ColumnName;
+                field.Value = DBNull.Value;
+                field.Type = dc.DataType;
+                DataFields.Add(field);
             }
 
             // Counts the calls to New(): -1 before any call, 0 after the first, 1 after the

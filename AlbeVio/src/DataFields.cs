@@ -9,7 +9,7 @@ namespace AlbeVio
     {
         int LastLogref;
         int lineType;
-        int globTrans;
+        int lineNo;
         private string[] LineTableName;
         int ItemIndex;
         public Fields[] DS;
@@ -17,8 +17,7 @@ namespace AlbeVio
 
         public IFields[] GetFields()
         {
-            IFields[] DS1 = DS;
-            return DS1;
+            return DS;
         }
         public DataFields(string LineName)
         {
@@ -28,40 +27,38 @@ namespace AlbeVio
             Linetypes = (enumTables)Enum.Parse(typeof(enumTables), LineName);
             table = VelmevikApplication.objSqlServerDAL.GetDataShema().Tables[(int)Linetypes];
             LastLogref = 0;
-            // -1 means "not yet seen" for both lineType and globTrans, so OnMyEvent waits until
-            // both have been reported.
+            // -1 means "not yet seen" for both lineType and lineNo, so OnLineFieldChanged waits
+            // until both have been reported.
             lineType = -1;
             LineTableName = new string[]{"pos_transaction","pos_transaction_line"};
             ItemIndex = -1;
-            globTrans = -1;
+            lineNo = -1;
             DS = new Fields[0];
           }
-        void OnMyEvent(object sender, BusinessObjectEventArgs eventArgs)
+        void OnLineFieldChanged(object sender, BusinessObjectEventArgs eventArgs)
             
         {
             if (eventArgs.PropertyName.Equals("linetype"))
                 lineType = (int)eventArgs.objValue;
 
             if (eventArgs.PropertyName.Equals("lineno"))
-                globTrans = (int)eventArgs.objValue;
+                lineNo = (int)eventArgs.objValue;
 
             // Both values are cleared after each pair, so every later pair is judged on its own.
-            if ((lineType != -1) && (globTrans != -1))
+            if ((lineType != -1) && (lineNo != -1))
             {
                 // A type 2 line with number 0 is linked to the logref of the most recent type 0
                 // line.
-                if ((lineType == 2) && (globTrans == 0))
+                if ((lineType == 2) && (lineNo == 0))
                     DS[ItemIndex].DBFieldByName("rel_logref").Value = LastLogref;
 
                 lineType = -1;
-                globTrans = -1;
+                lineNo = -1;
             }
 
             // Only a type 0 line updates LastLogref, so later sale lines link to it.
-            Boolean istrans = lineType == 0;
-
-            if (istrans)
-                LastLogref = (int)DS[ItemIndex].DBFieldByName("logref").AsInteger;
+            if (lineType == 0)
+                LastLogref = DS[ItemIndex].DBFieldByName("logref").AsInteger;
         }
 
         public IFields this[int linenr]
@@ -93,20 +90,13 @@ namespace AlbeVio
                 if (dc.ColumnName == "sequence")
                     DS[ItemIndex].DBFieldByName(dc.ColumnName).Value = ItemIndex + 1;
 
-                Boolean b = LineTableName.Contains(table.TableName);
-
                 // Change handlers and the systemupdated value apply only to the two transaction
                 // tables.
-                if (!b)
+                if (!LineTableName.Contains(table.TableName))
                     continue;
 
-                Boolean a = dc.ColumnName == "linetype";
-
-                Boolean c = dc.ColumnName == "lineno";
-
-
-                if (a || c)
-                    DS[ItemIndex].FList[DS[ItemIndex].FList.FindIndex(p => p.Name == dc.ColumnName)].OnChanged += new BusinessObjectEventHandler(OnMyEvent);
+                if (dc.ColumnName == "linetype" || dc.ColumnName == "lineno")
+                    DS[ItemIndex].FList[DS[ItemIndex].FList.FindIndex(p => p.Name == dc.ColumnName)].OnChanged += OnLineFieldChanged;
 
                 if (dc.ColumnName == "systemupdated")
                     DS[ItemIndex].DBFieldByName(dc.ColumnName).Value = ItemIndex + 1;

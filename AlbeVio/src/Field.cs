@@ -1,11 +1,10 @@
 namespace AlbeVio
 {
 	using System;
-	using AlbeVio;
 	using System.Runtime.InteropServices;
 	
 	[ClassInterface(ClassInterfaceType.AutoDual)]
-	public class Field : AlbeVio.IField
+	public class Field : IField
 	{
 		public IDataFields Lines
 		{
@@ -31,7 +30,7 @@ namespace AlbeVio
 		
 		private object Value_ = null;
 		
-		private AlbeVio.IDataFields DataFields = null;
+		private IDataFields DataFields = null;
 		
 		public string Name {get; set;}
 		
@@ -46,20 +45,10 @@ namespace AlbeVio
 			set
 			{ 
             	this.Value_ = value;
-				bool bIs =  false;
-				do
-				{ 
-					
-					if ( OnChanged != null ) 
-						bIs = true;
-						
-					if ( !bIs )
-						break;
-					
-					// Raised after the new value is stored, so a handler reading Value already
-					// sees it; the event carries the assigned value, not the previous one.
+				// Raised after the new value is stored, so a handler reading Value already
+				// sees it; the event carries the assigned value, not the previous one.
+				if ( OnChanged != null ) 
 					OnChanged(this, new BusinessObjectEventArgs(this.Name, value));
-				}while(false);
 			} 
 		} 
 		public string AsString

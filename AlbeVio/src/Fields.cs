@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using System.Collections;
 using System.Linq;
 
 namespace AlbeVio
@@ -45,29 +44,17 @@ namespace AlbeVio
             TList = new List<IField>();
             // One entry per enumTables value, all starting at 0, so every table name is findable
             // from construction on.
-            IEnumerator enumerator = Enum.GetValues(typeof(AlbeVio.enumTables)).GetEnumerator();
-            try
+            foreach (enumTables enumTable in Enum.GetValues(typeof(enumTables)))
             {
-                while (enumerator.MoveNext())
+                TList.Add(new Field()
                 {
-                    AlbeVio.enumTables enumTable = (AlbeVio.enumTables)enumerator.Current;
-                    TList.Add(new Field()
-                    {
-                        Name = enumTable.ToString(),
-                        Value = 0,
-                    });
-                }
-            }
-            finally
-            {
-                // The array enumerator is not always IDisposable, so the cast may give null and
-                // Dispose is skipped.
-                IDisposable disposable = enumerator as IDisposable;
-                disposable?.Dispose();
+                    Name = enumTable.ToString(),
+                    Value = 0,
+                });
             }
         }
 
-        public void Add(AlbeVio.IField field)
+        public void Add(IField field)
         {
             // Duplicates are kept; lookup returns the first match by name.
             this.FList.Add(field);
@@ -88,9 +75,7 @@ namespace AlbeVio
 
         public IField DBFieldByName(string FieldName)
         {
-            IField CurrentField = FindField(FieldName);
-
-            return CurrentField;
+            return FindField(FieldName);
         }
 
         public IField FindField(string FieldName)

@@ -14,14 +14,13 @@ namespace AlbeVio
         {
 
             DataTable output = new DataTable();
-            Boolean b = list.Count > 0;
-            if (b)
+            if (list.Count > 0)
             {
                 // Columns come from the runtime type of the first element, so all items need that
                 // type's properties.
-                Type propInfo = list.ElementAt(0).GetType();
-                PropertyInfo[] typeInfo = propInfo.GetProperties();
-                foreach (PropertyInfo prop in typeInfo)
+                Type type = list.ElementAt(0).GetType();
+                PropertyInfo[] properties = type.GetProperties();
+                foreach (PropertyInfo prop in properties)
                 {
                     // Columns are left untyped; an empty list gives a table with no columns.
                     output.Columns.Add(new DataColumn { ColumnName = prop.Name });
@@ -29,11 +28,10 @@ namespace AlbeVio
 
                 foreach (T item in list)
                 {
-                    object value = item;
                     DataRow row = output.NewRow();
-                    foreach (DataColumn type in output.Columns)
+                    foreach (DataColumn column in output.Columns)
                     {
-                        row[type] = propInfo.GetProperty(type.ColumnName).GetValue(value, null);
+                        row[column] = type.GetProperty(column.ColumnName).GetValue(item, null);
                     }
                     output.Rows.Add(row);
                 }
@@ -59,8 +57,7 @@ namespace AlbeVio
                         // Columns are matched to properties by exact name; unmatched properties
                         // keep their defaults.
                         DataColumn d = dc.Find(c => c.ColumnName == pc.Name);
-                        Boolean b = d != null; 
-                        if (b)
+                        if (d != null)
                         {
                             // A value that cannot be assigned is swallowed by the catch, leaving
                             // that property unset.

@@ -91,9 +91,9 @@ namespace AlbeVio
             this.objDataSet = new DataSet();
             foreach (enumTables enumTable in Enum.GetValues(typeof(enumTables)))
             {
-                String query2 = "SELECT * FROM " + this.setting.FirmInfo.DBNAME + ".." + this.LogoTable(enumTable.ToString(), false);
+                String query = "SELECT * FROM " + this.setting.FirmInfo.DBNAME + ".." + this.LogoTable(enumTable.ToString(), false);
                 DataTable dataTable = new DataTable(enumTable.ToString());
-                dataTable.Load(new SqlCommand(query2, this.objSqlConnection).ExecuteReader());
+                dataTable.Load(new SqlCommand(query, this.objSqlConnection).ExecuteReader());
                 try
                 {
                     if (dataTable.Columns.IndexOf("ISUNDERAUTHORIZATION") > 0)
@@ -268,7 +268,7 @@ namespace AlbeVio
             catch (Exception)
             {
             }
-            return ((this.objSqlConnection.State == ConnectionState.Open) ? true : false);
+            return this.objSqlConnection.State == ConnectionState.Open;
         }
 
         public bool isConnection()
@@ -299,11 +299,9 @@ namespace AlbeVio
 
         private string TersCevir(string s)
         {
-            string result;
             char[] charArray = s.ToCharArray();
             Array.Reverse(charArray);
-            result = new string(charArray);
-            return result;
+            return new string(charArray);
         }
 
         public string Numarator(string no)
@@ -312,26 +310,26 @@ namespace AlbeVio
             char c = '\0';
             int index = no.Length;
             char[] array = this.TersCevir(no).ToCharArray();
-            for (int num = 0; num < no.Length; num++)
+            for (int i = 0; i < no.Length; i++)
             {
-                if (array[num] == '9')
+                if (array[i] == '9')
                 {
-                    array[num] = '0';
+                    array[i] = '0';
                 }
-                else if (array[num] >= '0' && array[num] < '9')
+                else if (array[i] >= '0' && array[i] < '9')
                 {
-                    c = (char)(array[num] + 1);
-                    index = num;
+                    c = (char)(array[i] + 1);
+                    index = i;
                     break;
                 }
-                else if (array[num] == 'Z')
+                else if (array[i] == 'Z')
                 {
-                    array[num] = 'A';
+                    array[i] = 'A';
                 }
                 else
                 {
-                    c = (char)(array[num] + 1);
-                    index = num;
+                    c = (char)(array[i] + 1);
+                    index = i;
                     break;
                 }
             }
@@ -356,15 +354,13 @@ namespace AlbeVio
             try
             {
                 object obj = sqlCommand.ExecuteScalar();
-                bool flag = obj == DBNull.Value;
-                if (flag)
+                if (obj == DBNull.Value)
                 {
                     result = 0;
                 }
                 else
                 {
-                    bool flag2 = Convert.ToInt32(obj) == 0;
-                    if (flag2)
+                    if (Convert.ToInt32(obj) == 0)
                     {
                         result = 0;
                     }
@@ -387,13 +383,11 @@ namespace AlbeVio
 
         public DataTable GetDataTable(string Query)
         {
-            DataTable dataTable;
             DataTable result;
             try
             {
-                dataTable = new DataTable();
-                dataTable.Load(new SqlCommand(Query, this.objSqlConnection).ExecuteReader());
-                result = dataTable;
+                result = new DataTable();
+                result.Load(new SqlCommand(Query, this.objSqlConnection).ExecuteReader());
             }
             catch (SqlException)
             {
@@ -408,8 +402,7 @@ namespace AlbeVio
             try
             {
                 object obj = new SqlCommand(Query, this.objSqlConnection).ExecuteScalar();
-                bool flag = obj != DBNull.Value;
-                if (flag)
+                if (obj != DBNull.Value)
                 {
                     result = Convert.ToString(obj);
                 }
@@ -432,15 +425,13 @@ namespace AlbeVio
             try
             {
                 object obj = sqlCommand.ExecuteScalar();
-                bool flag = obj == DBNull.Value;
-                if (flag)
+                if (obj == DBNull.Value)
                 {
                     result = 0.0;
                 }
                 else
                 {
-                    bool flag2 = Convert.ToDouble(obj) == 0.0;
-                    if (flag2)
+                    if (Convert.ToDouble(obj) == 0.0)
                     {
                         result = 0.0;
                     }
@@ -500,8 +491,8 @@ namespace AlbeVio
             int result;
             string database = this.setting.FirmInfo.DBNAME + "..";
             result = -1;
-            string text = "INSERT INTO " + database + this.LogoTable("LG_HISTORY", false) + " (DOCIDEN, DATAREF, MODIFIEDBY, MODIFIEDATDATE, MODIFIEDATMINUTE, MODIFIEDATHOUR, MODIFIEDATSEC, COMPANYNAME) VALUES(@DOCIDEN, @DATAREF, @MODIFIEDBY, @MODIFIEDATDATE, @MODIFIEDATMINUTE, @MODIFIEDATHOUR, @MODIFIEDATSEC, @COMPANYNAME)";
-            SqlCommand sqlCommand = new SqlCommand(text, SqlConn, SqlTrans);
+            string query = "INSERT INTO " + database + this.LogoTable("LG_HISTORY", false) + " (DOCIDEN, DATAREF, MODIFIEDBY, MODIFIEDATDATE, MODIFIEDATMINUTE, MODIFIEDATHOUR, MODIFIEDATSEC, COMPANYNAME) VALUES(@DOCIDEN, @DATAREF, @MODIFIEDBY, @MODIFIEDATDATE, @MODIFIEDATMINUTE, @MODIFIEDATHOUR, @MODIFIEDATSEC, @COMPANYNAME)";
+            SqlCommand sqlCommand = new SqlCommand(query, SqlConn, SqlTrans);
             try
             {
                 sqlCommand.Parameters.AddWithValue("@DOCIDEN", TableId);
@@ -527,33 +518,28 @@ namespace AlbeVio
         public int PutDataTable(string Query, params SqlParameter[] myParamArray)
         {
             SqlCommand sqlCommand = new SqlCommand(Query, this.objSqlConnection);
-            bool flag = myParamArray != null;
-            if (flag)
+            if (myParamArray != null)
             {
-                SqlParameter[] array = myParamArray;
-                int num = 0;
-                while (num < array.Length)
+                foreach (SqlParameter parameter in myParamArray)
                 {
-                    SqlParameter value = array[num];
-                    sqlCommand.Parameters.Add(value);
-                    num++;
+                    sqlCommand.Parameters.Add(parameter);
                 }
             }
-            int num2;
+            int result;
             try
             {
                 sqlCommand.ExecuteScalar();
-                num2 = 1;
+                result = 1;
             }
             catch (SqlException)
             {
-                num2 = -1;
+                result = -1;
             }
             finally
             {
                 sqlCommand.Dispose();
             }
-            return num2;
+            return result;
         }
 
         public int PutDataTable(string Query, SqlCommand Command)
@@ -572,7 +558,7 @@ namespace AlbeVio
 
         public Hashtable Get_MaxFicheNum(int appModule, int dociden, int whid)
         {
-            Hashtable hashtable2 = null;
+            Hashtable hashtable = null;
             DataTable dataTable = this.GetDataTable(string.Concat(new string[]
             {
                 "EXEC NEW_NUMBERING '",
@@ -595,11 +581,11 @@ namespace AlbeVio
             }));
             if (dataTable != null && dataTable.Rows.Count != 0)
             {
-                hashtable2 = new Hashtable();
-                hashtable2.Add("ficheno", (int)dataTable.Rows[0]["NUMBER"]);
-                hashtable2.Add("lastficheno", ((string)dataTable.Rows[0]["LASTFICHENO"]).Trim());
+                hashtable = new Hashtable();
+                hashtable.Add("ficheno", (int)dataTable.Rows[0]["NUMBER"]);
+                hashtable.Add("lastficheno", ((string)dataTable.Rows[0]["LASTFICHENO"]).Trim());
             }
-            return hashtable2;
+            return hashtable;
         }
 
         public string Set_MaxFicheNum(int appModule, int dociden, int whid, SqlConnection SqlConn, SqlTransaction SqlTrans)
@@ -608,29 +594,29 @@ namespace AlbeVio
             Hashtable hashtable = this.Get_MaxFicheNum(appModule, dociden, whid);
             if (hashtable != null)
             {
-                string text = this.Numarator((string)hashtable["lastficheno"]);
+                string nextNumber = this.Numarator((string)hashtable["lastficheno"]);
                 string query = string.Concat(new string[]
                 {
                     "EXEC NEW_NUMBERING '",
                     this.setting.Db.DatabaseName,
                     "', '",
-                    text,
+                    nextNumber,
                     "', '",
                     ((int)hashtable["ficheno"]).ToString(),
                     "'"
                 });
-                int num = -1;
+                int affected = -1;
                 if ((appModule == 35 && dociden == 1) || (appModule == 44 && dociden == 2))
                 {
-                    num = this.PutDataTable(query, SqlConn, SqlTrans);
+                    affected = this.PutDataTable(query, SqlConn, SqlTrans);
                 }
                 else
                 {
-                    num = this.PutDataTable(query);
+                    affected = this.PutDataTable(query);
                 }
-                if (num != -1)
+                if (affected != -1)
                 {
-                    result = text;
+                    result = nextNumber;
                 }
                 else
                 {
@@ -643,8 +629,8 @@ namespace AlbeVio
         public int Recording(IList<IField> Record, string longTablename, SqlConnection db, SqlTransaction transaction, out string ErrMsg)
         {
             ErrMsg = string.Empty;
-            string str = string.Empty;
-            string str1 = string.Empty;
+            string columns = string.Empty;
+            string parameterNames = string.Empty;
             SqlCommand sqlCommand = new SqlCommand();
             sqlCommand.Connection = db;
             sqlCommand.Transaction = transaction;
@@ -655,13 +641,13 @@ namespace AlbeVio
                 {
                     if (i == 1)
                     {
-                        str = Record[i].Name;
-                        str1 = "@" + Record[i].Name;
+                        columns = Record[i].Name;
+                        parameterNames = "@" + Record[i].Name;
                     }
                     else
                     {
-                        str += "," + Record[i].Name;
-                        str1 += ",@" + Record[i].Name;
+                        columns += "," + Record[i].Name;
+                        parameterNames += ",@" + Record[i].Name;
                     }
 
                     object value;
@@ -708,7 +694,7 @@ namespace AlbeVio
 
                 string database = setting.FirmInfo.DBNAME + "..";
 
-                sqlCommand.CommandText = "INSERT INTO " + database + longTablename + " (" + str + ") OUTPUT Inserted.LOGICALREF VALUES (" + str1 + ")";
+                sqlCommand.CommandText = "INSERT INTO " + database + longTablename + " (" + columns + ") OUTPUT Inserted.LOGICALREF VALUES (" + parameterNames + ")";
                 result = Convert.ToInt32(sqlCommand.ExecuteScalar());
             }
             catch (SqlException ex)

@@ -76,8 +76,7 @@ namespace AlbeVio
 
         public bool isConnection()
         {
-            bool isCon = objSqlServerDAL.isConnection();
-            return isCon;
+            return objSqlServerDAL.isConnection();
         }
 
         public void ConnectionEx(string Username, string Password, string Databasename, string Servername)
@@ -94,8 +93,7 @@ namespace AlbeVio
 
         public int putData(string Query)
         {
-            int affecCount = objSqlServerDAL.PutDataTable(Query);
-            return affecCount;
+            return objSqlServerDAL.PutDataTable(Query);
         }
 
         private string getDiskId(string strDrive = null)
@@ -109,17 +107,17 @@ namespace AlbeVio
             return disk["VolumeSerialNumber"].ToString();
         }
 
-        private string abc { get; set; }
+        private string deger { get; set; }
 
         public void setdeger(string b)
         {
-            abc = b;
+            deger = b;
         }
 
         public string getDeger
         {
-            get { return abc; }
-            set { abc = value; }
+            get { return deger; }
+            set { deger = value; }
         }
 
         public int getMajorVersion
@@ -135,8 +133,7 @@ namespace AlbeVio
 
         public IData NewDataObject(DataObjectType DataType)
         {
-            IData p_aris = new Data(DataType);
-            return p_aris;
+            return new Data(DataType);
         }
 
         public static SqlServerDAL objSqlServerDAL;
