@@ -22,7 +22,7 @@ namespace IxraVik
             /// Each forwarder casts its untyped argument to the expected type, so a wrong type
             /// throws InvalidCastException at the call site instead of failing at compile time.
             /// </summary>
-            internal static object GetConnection2(object o)
+            internal static object GetConnection(object o)
             {
                 return ((SqlServerDAL)o).GetConnection();
             }
@@ -139,7 +139,7 @@ namespace IxraVik
                 return string.Concat((string)first, (string)second, (string)third);
             }
 
-            internal static object NewDataObject2(object o, DataObjectType type)
+            internal static object NewDataObject(object o, DataObjectType type)
             {
                 return ((IVelmevikApplication)o).NewDataObject(type);
             }
@@ -235,9 +235,9 @@ namespace IxraVik
                 GC.Collect();
             }
 
-            internal static object ForwardCall(object o, object x)
+            internal static object UpdateNumberFile(object readWrite, object newnumber)
             {
-                return ClassJson.UpdateNumberFile(o, x);
+                return ClassJson.UpdateNumberFile(readWrite, newnumber);
             }
         }
 
@@ -278,7 +278,7 @@ namespace IxraVik
             public static Func<string, string, string> ConcatTwoStrings;
             public static Func<string, string, string, string> ConcatThreeStrings;
             public static Func<DataRow, string> RowToString;
-            public static Action<string, EventLogEntryType> WriteEventLog2;
+            public static Action<string, EventLogEntryType> WriteEventLog;
 
             /// <summary>
             /// Dynamic comparison with 0. A zero, or any value equal to 0, gives 0, and anything

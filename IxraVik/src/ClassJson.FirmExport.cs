@@ -15,7 +15,7 @@ namespace IxraVik
         public bool checkVersion()
         {
             // Only the first row is checked. An empty result throws instead of returning false.
-            DataTable dt = (DataTable)GetDataTable2(sqlserverdal, StringTable.GetString(3322));
+            DataTable dt = (DataTable)GetDataTable(sqlserverdal, StringTable.GetString(3322));
             // All three version fields must pass. The first and third must equal exactly 2, and
             // the second must be at least 27.
             if ((int)dt.Rows[0][StringTable.GetString(3432)] != 2)
@@ -34,8 +34,8 @@ namespace IxraVik
             {                
                 // The two statements run in order. If the first throws, the second is skipped, and
                 // the exception is not passed on to the caller.
-                PutDataTable2(sqlserverdal, StringTable.GetString(3498));
-                PutDataTable2(sqlserverdal, StringTable.GetString(3614));
+                PutDataTable(sqlserverdal, StringTable.GetString(3498));
+                PutDataTable(sqlserverdal, StringTable.GetString(3614));
             }
             catch (Exception ex)
             {
@@ -50,11 +50,11 @@ namespace IxraVik
             // formatter is attached before any rows are read.
             FirmExporter exporter = new FirmExporter();
             exporter.owner = this;
-            exporter.byteToBase64String = new Func<DataRow, string>(DataRowFormatter.Instance.LoadImageFromRow);
-            Func<string, List<Dictionary<string, object>>> readRows = new Func<string, List<Dictionary<string, object>>>(exporter.ReadRowsAsDictionaries);
-            Func<short, short, List<Dictionary<string, object>>, string, bool> saveRows = new Func<short, short, List<Dictionary<string, object>>, string, bool>(exporter.SaveRowsToDatabase);
+            exporter.byteToBase64String = DataRowFormatter.Instance.LoadImageFromRow;
+            Func<string, List<Dictionary<string, object>>> readRows = exporter.ReadRowsAsDictionaries;
+            Func<short, short, List<Dictionary<string, object>>, string, bool> saveRows = exporter.SaveRowsToDatabase;
 
-            DataTable firms = (DataTable)GetDataTable2(sqlserverdal, StringTable.GetString(3740));
+            DataTable firms = (DataTable)GetDataTable(sqlserverdal, StringTable.GetString(3740));
             foreach (DataRow firmRow in firms.Rows)
             {
                 // Codes are zero-padded for table names, so 7 becomes "007" and branch 3 becomes
@@ -71,7 +71,7 @@ namespace IxraVik
                     // kind, so each firm and kind reads its own table.
                     string tableName = string.Concat(new string[] { firmName, StringTable.GetString(4128), firmCode, StringTable.GetString(4148), kind });
                     string query = string.Concat(new string[] { StringTable.GetString(4154), tableName, StringTable.GetString(4186), firmCode, StringTable.GetString(4412), kind, StringTable.GetString(4448) });
-                    DataTable table = (DataTable)GetDataTable2(sqlserverdal, query);
+                    DataTable table = (DataTable)GetDataTable(sqlserverdal, query);
                     bool sent = true;
 
                     if (kind == StringTable.GetString(4484))

@@ -57,41 +57,40 @@ namespace IxraVik
             {
                 // MachineID and MsgScr go in as parameters, so message text with quotes needs no
                 // escaping; RegTime comes from the database server clock, not the service host.
-                System.Data.SqlClient.SqlCommand o = new System.Data.SqlClient.SqlCommand($"Insert into TermViewLog(MachineID,MsgScr,RegTime) values(@MachineID,@MsgScr,getdate()) ", (System.Data.SqlClient.SqlConnection)GetConnection2(owner.sqlserverdal));
+                SqlCommand command = new SqlCommand("Insert into TermViewLog(MachineID,MsgScr,RegTime) values(@MachineID,@MsgScr,getdate()) ", (SqlConnection)GetConnection(owner.sqlserverdal));
                 try
                 {
-                    AddParameterWithValue(GetCommandParameters(o), "@MachineID", machineId);
-                    AddParameterWithValue(GetCommandParameters(o), "@MsgScr", msg);
-                    RunNonQuery(o);
+                    AddParameterWithValue(GetCommandParameters(command), "@MachineID", machineId);
+                    AddParameterWithValue(GetCommandParameters(command), "@MsgScr", msg);
+                    RunNonQuery(command);
                 }
                 finally
                 {
                     // The command is released in finally, so it is disposed even when RunNonQuery
                     // throws.
-                    if (o != null)
+                    if (command != null)
                     {
-                        DisposeObject(o);
+                        DisposeObject(command);
                     }
                 }
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal void RemoveById(int Id)
+            internal void MarkSent(int Id)
             {
-                // Despite the name, this does not delete the row: it only stamps ActiveTime with
-                // the server time for the row whose ID matches. An ID with no row updates nothing
-                // and raises no error.
-                System.Data.SqlClient.SqlCommand o = new System.Data.SqlClient.SqlCommand($"UPDATE TermViewLog Set ActiveTime=getdate() where ID=@ID ", (System.Data.SqlClient.SqlConnection)GetConnection2(owner.sqlserverdal));
+                // The row is kept: ActiveTime is stamped with the server time for the row whose ID
+                // matches. An ID with no row updates nothing and raises no error.
+                SqlCommand command = new SqlCommand("UPDATE TermViewLog Set ActiveTime=getdate() where ID=@ID ", (SqlConnection)GetConnection(owner.sqlserverdal));
                 try
                 {
-                    AddParameterWithValue(GetCommandParameters(o), "@ID", Id);
-                    RunNonQuery(o);
+                    AddParameterWithValue(GetCommandParameters(command), "@ID", Id);
+                    RunNonQuery(command);
                 }
                 finally
                 {
-                    if (o != null)
+                    if (command != null)
                     {
-                        DisposeObject(o);
+                        DisposeObject(command);
                     }
                 }
             }
@@ -99,12 +98,12 @@ namespace IxraVik
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal System.Data.DataTable QueryTable(string QueryStr)
             {
-                System.Data.DataTable o = new System.Data.DataTable();
+                DataTable table = new DataTable();
                 try
                 {
                     // QueryStr is passed as raw SQL text with no parameters, so callers must build
                     // it from values they control.
-                    FillTable(new System.Data.SqlClient.SqlDataAdapter(QueryStr, (System.Data.SqlClient.SqlConnection)GetConnection2(owner.sqlserverdal)), o);
+                    FillTable(new SqlDataAdapter(QueryStr, (SqlConnection)GetConnection(owner.sqlserverdal)), table);
                 }
                 catch (System.Data.SqlClient.SqlException)
                 {
@@ -114,7 +113,7 @@ namespace IxraVik
                     return null;
                 }
 
-                return o;
+                return table;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -200,55 +199,55 @@ namespace IxraVik
                 error = "";
                 try
                 {
-                    global::System.Configuration.Configuration o = (global::System.Configuration.Configuration)OpenWebConfig(StringTable.GetString(15600));
-                    global::System.Configuration.ConnectionStringSettings x = (global::System.Configuration.ConnectionStringSettings)GetConnectionStringSetting(GetConnectionStringsCollection(GetConnectionStringsSection(o)), StringTable.GetString(15628));
+                    Configuration config = (Configuration)OpenWebConfig(StringTable.GetString(15600));
+                    ConnectionStringSettings connectionSettings = (ConnectionStringSettings)GetConnectionStringSetting(GetConnectionStringsCollection(GetConnectionStringsSection(config)), StringTable.GetString(15628));
                     // All settings are read only when the named connection string exists;
                     // otherwise an information entry is logged and the fields keep their defaults.
-                    if (x != null)
+                    if (connectionSettings != null)
                     {
                         // These settings are read without a null check, so a missing key throws
                         // and is caught below, which leaves the remaining fields unset.
-                        username = (string)GetSettingValue(GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(o)), StringTable.GetString(15644)));
-                        password = (string)GetSettingValue(GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(o)), StringTable.GetString(15674)));
-                        baglantiTuru = (string)GetSettingValue(GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(o)), StringTable.GetString(15696)));
-                        docStatus = ((ContainsText(GetSettingValue(GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(o)), StringTable.GetString(15724))), StringTable.GetString(15750))) ? 1 : 0);
+                        username = (string)GetSettingValue(GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(config)), StringTable.GetString(15644)));
+                        password = (string)GetSettingValue(GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(config)), StringTable.GetString(15674)));
+                        baglantiTuru = (string)GetSettingValue(GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(config)), StringTable.GetString(15696)));
+                        docStatus = ((ContainsText(GetSettingValue(GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(config)), StringTable.GetString(15724))), StringTable.GetString(15750))) ? 1 : 0);
                         // The key tested for presence here differs from the key whose value is
                         // read on the next line.
-                        if (GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(o)), StringTable.GetString(15764)) != null)
+                        if (GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(config)), StringTable.GetString(15764)) != null)
                         {
                             // docName is split on '|', so "A|B" yields two names; an empty value
                             // yields one empty entry.
-                            docName = (string[])SplitText(GetSettingValue(GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(o)), StringTable.GetString(15822))), new char[1] { '|' });
+                            docName = (string[])SplitText(GetSettingValue(GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(config)), StringTable.GetString(15822))), new char[1] { '|' });
                         }
 
                         // A missing manual account number key is ignored so that it cannot abort
                         // loading of the connection string that follows.
                         try
                         {
-                            CariHesapManuelNumara = (string)GetSettingValue(GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(o)), StringTable.GetString(15880)));
+                            CariHesapManuelNumara = (string)GetSettingValue(GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(config)), StringTable.GetString(15880)));
                         }
                         catch
                         {
                         }
 
-                        sqlconstringbuilder = new System.Data.SqlClient.SqlConnectionStringBuilder((string)GetConnectionString(x));
+                        sqlconstringbuilder = new System.Data.SqlClient.SqlConnectionStringBuilder((string)GetConnectionString(connectionSettings));
                         // These flags default to false when their key is absent. The value is
                         // upper-cased first, so the match ignores the case of the configured text.
-                        loginEx = ((GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(o)), StringTable.GetString(15926)) == null) ? 0 : ((ContainsText(ToUpperText(GetSettingValue(GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(o)), StringTable.GetString(15944)))), StringTable.GetString(15962))) ? 1 : 0)) != 0;
-                        Notify = ((GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(o)), StringTable.GetString(15974)) == null) ? 0 : ((ContainsText(ToUpperText(GetSettingValue(GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(o)), StringTable.GetString(16004)))), StringTable.GetString(16034))) ? 1 : 0)) != 0;
-                        irsaliyelereSaticiRefaransiAtama = ((GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(o)), StringTable.GetString(16046)) == null) ? 0 : ((ContainsText(ToUpperText(GetSettingValue(GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(o)), StringTable.GetString(16114)))), StringTable.GetString(16182))) ? 1 : 0)) != 0;
+                        loginEx = ((GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(config)), StringTable.GetString(15926)) == null) ? 0 : ((ContainsText(ToUpperText(GetSettingValue(GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(config)), StringTable.GetString(15944)))), StringTable.GetString(15962))) ? 1 : 0)) != 0;
+                        Notify = ((GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(config)), StringTable.GetString(15974)) == null) ? 0 : ((ContainsText(ToUpperText(GetSettingValue(GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(config)), StringTable.GetString(16004)))), StringTable.GetString(16034))) ? 1 : 0)) != 0;
+                        irsaliyelereSaticiRefaransiAtama = ((GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(config)), StringTable.GetString(16046)) == null) ? 0 : ((ContainsText(ToUpperText(GetSettingValue(GetKeyValueSetting(GetAppSettingsCollection(GetAppSettingsSection(config)), StringTable.GetString(16114)))), StringTable.GetString(16182))) ? 1 : 0)) != 0;
                     }
                     else
                     {
                         WriteEventLog(StringTable.GetString(16194), System.Diagnostics.EventLogEntryType.Information);
                     }
                 }
-                catch (System.Exception z)
+                catch (System.Exception ex)
                 {
                     // Any failure is recorded in error and logged at Information level, not Error,
                     // and the constructor still completes.
-                    error = (string)GetExceptionMessage(z);
-                    WriteEventLog((string)ConcatText(StringTable.GetString(16364), (string)GetExceptionMessage(z)), System.Diagnostics.EventLogEntryType.Information);
+                    error = (string)GetExceptionMessage(ex);
+                    WriteEventLog((string)ConcatText(StringTable.GetString(16364), (string)GetExceptionMessage(ex)), System.Diagnostics.EventLogEntryType.Information);
                 }
             }
 
@@ -279,9 +278,9 @@ namespace IxraVik
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object GetConnectionStringSetting(object o, object x)
+            internal static object GetConnectionStringSetting(object o, object name)
             {
-                return ((System.Configuration.ConnectionStringSettingsCollection)o)[(string)x];
+                return ((System.Configuration.ConnectionStringSettingsCollection)o)[(string)name];
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -297,9 +296,9 @@ namespace IxraVik
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object GetKeyValueSetting(object o, object x)
+            internal static object GetKeyValueSetting(object o, object key)
             {
-                return ((System.Configuration.KeyValueConfigurationCollection)o)[(string)x];
+                return ((System.Configuration.KeyValueConfigurationCollection)o)[(string)key];
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -309,15 +308,15 @@ namespace IxraVik
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static bool ContainsText(object o, object x)
+            internal static bool ContainsText(object o, object value)
             {
-                return ((string)o).Contains((string)x);
+                return ((string)o).Contains((string)value);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object SplitText(object o, object x)
+            internal static object SplitText(object o, object separators)
             {
-                return ((string)o).Split((char[])x);
+                return ((string)o).Split((char[])separators);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -345,9 +344,9 @@ namespace IxraVik
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object ConcatText(object o, object x)
+            internal static object ConcatText(object first, object second)
             {
-                return (string)o + (string)x;
+                return (string)first + (string)second;
             }
         }
     }

@@ -108,12 +108,10 @@ namespace IxraVik
         {
             // int.Parse accepts surrounding whitespace but throws on empty, null or non-numeric
             // text. The +1 runs unchecked, so 2147483647 becomes -2147483648.
-            string dele =
-                    (int.Parse((string)fisNo) + 1).ToString().PadLeft(8, '0');
-            return dele;
+            return (int.Parse((string)fisNo) + 1).ToString().PadLeft(8, '0');
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object GetDataAccess()
+        internal static SqlServerDAL GetDataAccess()
         {
             return SqlServerDAL.GetInstance();
         }
@@ -138,9 +136,9 @@ namespace IxraVik
             return ((SqlConnectionStringBuilder)o).DataSource;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static void ConfigureConnection(object o, object x, object z, object @as, object by)
+        internal static void ConfigureConnection(object o, object userName, object password, object database, object server)
         {
-            ((SqlServerDAL)o).Connection((string)x, (string)z, (string)@as, (string)by);
+            ((SqlServerDAL)o).Connection((string)userName, (string)password, (string)database, (string)server);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static bool OpenDatabase(object o)
@@ -160,16 +158,16 @@ namespace IxraVik
             return ((string)o).ToUpper();
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static bool ContainsText(object o, object x)
+        internal static bool ContainsText(object o, object value)
         {
-            // Contains is ordinal and case-sensitive. An empty x always matches, and a null x
-            // throws.
-            return ((string)o).Contains((string)x);
+            // Contains is ordinal and case-sensitive. An empty value always matches, and a null
+            // value throws.
+            return ((string)o).Contains((string)value);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static void ConnectVelmevikApplication(object o, object x, object z, object @as, object by)
+        internal static void ConnectVelmevikApplication(object o, object userName, object password, object database, object server)
         {
-            ((IVelmevikApplication)o).ConnectionEx((string)x, (string)z, (string)@as, (string)by);
+            ((IVelmevikApplication)o).ConnectionEx((string)userName, (string)password, (string)database, (string)server);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static int GetMajorVersion(object o)
@@ -197,15 +195,15 @@ namespace IxraVik
             return ((Exception)o).Message;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object ConcatStrings(object o, object x)
+        internal static object ConcatStrings(object first, object second)
         {
             // String.Concat treats null arguments as empty strings.
-            return String.Concat((string)o, (string)x);
+            return String.Concat((string)first, (string)second);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object GetDataTable2(object o, object x)
+        internal static object GetDataTable(object o, object query)
         {
-            return ((SqlServerDAL)o).GetDataTable((string)x);
+            return ((SqlServerDAL)o).GetDataTable((string)query);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static object GetRows(object o)
@@ -226,16 +224,16 @@ namespace IxraVik
             return ((System.Collections.IEnumerator)o).Current;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object GetRowValue(object o, object x)
+        internal static object GetRowValue(object o, object columnName)
         {
             // Returns DBNull.Value, not null, for an empty cell. A column name the table lacks
             // throws ArgumentException.
-            return ((DataRow)o)[(string)x];
+            return ((DataRow)o)[(string)columnName];
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static void SetParameterValue(object o, object x)
+        internal static void SetParameterValue(object o, object value)
         {
-            ((System.Data.Common.DbParameter)o).Value = x;
+            ((System.Data.Common.DbParameter)o).Value = value;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static void WriteWarningLog(object o)
@@ -258,9 +256,9 @@ namespace IxraVik
             ((TFirmInfo)o).Firmdnmnr = value;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static void SetLogoDatabase(object o, object x)
+        internal static void SetLogoDatabase(object o, object value)
         {
-            ((TFirmInfo)o).logodb = (string)x;
+            ((TFirmInfo)o).logodb = (string)value;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static int GetFirmNumber(object o)
@@ -273,9 +271,9 @@ namespace IxraVik
             return ((TFirmInfo)o).Firmdnmnr;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static bool LoginApplication(object o, object x, object z, int @as, int by, int @do)
+        internal static bool LoginApplication(object o, object userName, object password, int firmNumber, int periodNumber, int reserved)
         {
-            return ((IVelmevikApplication)o).LoginEx((string)x, (string)z, @as, by, @do);
+            return ((IVelmevikApplication)o).LoginEx((string)userName, (string)password, firmNumber, periodNumber, reserved);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static bool IsConnected(object o)
@@ -290,7 +288,7 @@ namespace IxraVik
             return JsonConvert.DeserializeObject((string)o);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static bool MoveNext2(object o)
+        internal static bool MoveNext(object o)
         {
             return ((System.Collections.IEnumerator)o).MoveNext();
         }
@@ -314,15 +312,15 @@ namespace IxraVik
             return Activator.CreateInstance(o);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object GetDataRow(object o, int x)
+        internal static object GetDataRow(object o, int index)
         {
             // An index outside 0 to Count-1 throws IndexOutOfRangeException.
-            return ((DataRowCollection)o)[x];
+            return ((DataRowCollection)o)[index];
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static int PutDataTable2(object o, object x)
+        internal static int PutDataTable(object o, object query)
         {
-            return ((SqlServerDAL)o).PutDataTable((string)x);
+            return ((SqlServerDAL)o).PutDataTable((string)query);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static object ToStringValue(object o)
@@ -332,10 +330,10 @@ namespace IxraVik
             return Convert.ToString(o);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object PadLeftText(object o, int x, char z)
+        internal static object PadLeftText(object o, int totalWidth, char paddingChar)
         {
-            // Pads only when the text is shorter than x, and never truncates.
-            return ((string)o).PadLeft(x, z);
+            // Pads only when the text is shorter than totalWidth, and never truncates.
+            return ((string)o).PadLeft(totalWidth, paddingChar);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static object GetFirmById(object o, short firmnr)
@@ -349,11 +347,11 @@ namespace IxraVik
             return String.Concat((string[])o);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static bool StringEquals(object o, object x)
+        internal static bool StringEquals(object o, object value)
         {
             // The string == operator is ordinal and treats two nulls as equal. A non-string
             // argument throws InvalidCastException.
-            return (string)o == (string)x;
+            return (string)o == (string)value;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static object GetRowTable(object o)
@@ -371,9 +369,9 @@ namespace IxraVik
             return ((DataColumn)o).ColumnName;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object GetRowColumnValue(object o, object x)
+        internal static object GetRowColumnValue(object o, object column)
         {
-            return ((DataRow)o)[(DataColumn)x];
+            return ((DataRow)o)[(DataColumn)column];
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static short ToInt16(object o)
@@ -398,39 +396,39 @@ namespace IxraVik
             ((System.ComponentModel.MarshalByValueComponent)o).Dispose();
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object SelectRows(object o, object x)
+        internal static object SelectRows(object o, object filter)
         {
             // The filter uses DataTable expression syntax, and quotes inside values must be
             // doubled. No match gives an empty array, never null.
-            return ((DataTable)o).Select((string)x);
+            return ((DataTable)o).Select((string)filter);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object ReplaceSubstring(object o, object x, object z)
+        internal static object ReplaceSubstring(object o, object oldValue, object newValue)
         {
             // An empty or null search string throws. Each occurrence is replaced, left to right,
             // without rescanning the inserted text.
-            return ((string)o).Replace((string)x, (string)z);
+            return ((string)o).Replace((string)oldValue, (string)newValue);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static bool NotEquals(object o, object x)
+        internal static bool NotEquals(object o, object value)
         {
             // Mirror of StringEquals, with the same ordinal and null rules.
-            return (string)o != (string)x;
+            return (string)o != (string)value;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object ConcatThree(object o, object x, object z)
+        internal static object ConcatThree(object first, object second, object third)
         {
-            return String.Concat((string)o, (string)x, (string)z);
+            return String.Concat((string)first, (string)second, (string)third);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object ReplaceAllOccurrences(object o, object x, object z)
+        internal static object ReplaceAllOccurrences(object o, object oldValue, object newValue)
         {
-            return ((string)o).Replace((string)x, (string)z);
+            return ((string)o).Replace((string)oldValue, (string)newValue);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object ConcatFour(object o, object x, object z, object @as)
+        internal static object ConcatFour(object first, object second, object third, object fourth)
         {
-            return String.Concat((string)o, (string)x, (string)z, (string)@as);
+            return String.Concat((string)first, (string)second, (string)third, (string)fourth);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static int GetTickCount()
@@ -457,12 +455,12 @@ namespace IxraVik
         }
         /// <summary>
         /// WaitForStatus throws System.ServiceProcess.TimeoutException when the status is not
-        /// reached within z, so a stop-then-start sequence must expect it.
+        /// reached within timeout, so a stop-then-start sequence must expect it.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static void WaitForServiceStatus(object o, ServiceControllerStatus x, TimeSpan z)
+        internal static void WaitForServiceStatus(object o, ServiceControllerStatus status, TimeSpan timeout)
         {
-            ((ServiceController)o).WaitForStatus(x, z);
+            ((ServiceController)o).WaitForStatus(status, timeout);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static void StartService(object o)
@@ -470,9 +468,9 @@ namespace IxraVik
             ((ServiceController)o).Start();
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static void WriteLine2(object o, object x)
+        internal static void WriteLine(object o, object value)
         {
-            ((TextWriter)o).WriteLine((string)x);
+            ((TextWriter)o).WriteLine((string)value);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static void FlushWriter(object o)
@@ -501,10 +499,10 @@ namespace IxraVik
             return FormatFirmNumber(o);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static void WriteAllText(object o, object x)
+        internal static void WriteAllText(object o, object contents)
         {
             // Replaces the whole file and creates it if absent.
-            File.WriteAllText((string)o, (string)x);
+            File.WriteAllText((string)o, (string)contents);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static int ParseInt(object o)

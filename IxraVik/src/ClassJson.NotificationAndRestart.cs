@@ -24,8 +24,8 @@ namespace IxraVik
             // batch of print logs then goes through SaveRowsWithLog.
             MachineLogWriter machineLogWriter = new MachineLogWriter();
             machineLogWriter.owner = this;
-            machineLogWriter.insertLog = new Action<string, string>(machineLogWriter.InsertMachineLog);
-            transfersDataAndPrint = new Func<short, short, int, List<Dictionary<string, object>>, bool>(machineLogWriter.SaveRowsWithLog);
+            machineLogWriter.insertLog = machineLogWriter.InsertMachineLog;
+            transfersDataAndPrint = machineLogWriter.SaveRowsWithLog;
 
             if (dtPaperSetting == null)
             {

@@ -26,20 +26,20 @@ namespace IxraVik
             // step. For example, 10 bytes give 5 chars. An odd length such as 11 bytes makes
             // BlockCopy throw, because the char buffer holds only 10 bytes; that row is then
             // logged and skipped by the per-row catch.
-            Func<byte[], string> strs = (byte[] bytes) =>
+            Func<byte[], string> bytesToText = (byte[] bytes) =>
             {
                 var chars = new char[bytes.Length / sizeof(char)];
                 System.Buffer.BlockCopy(bytes, 0, chars, 0, bytes.Length);
                 return new string(chars);
             };
-            Action<int> sentControl = forwarders.RemoveById;
+            Action<int> sentControl = forwarders.MarkSent;
             forwarders.QuerySelect = forwarders.QueryTable;
             forwarders.longLbsTbl = forwarders.BuildLongTableName;
             forwarders.shortLbsTbl = forwarders.BuildShortTableName;
             forwarders.strQuery = DataRowFormatter.Instance.BuildSelectWhere;
             forwarders.strQueryFields = DataRowFormatter.Instance.BuildSelectFields;
             Func<bool> func = forwarders.HasValidTable;
-            Func<object, bool> chk = forwarders.HasResultRows;
+            Func<object, bool> alreadySent = forwarders.HasResultRows;
             forwarders.SQLFieldSelect = forwarders.ResolveFieldValue;
             Func<object, int> transferDocument = forwarders.TransferDocument;
             Func<object, int> transferLogoDocument = forwarders.TransferLogoDocument;
@@ -53,15 +53,15 @@ namespace IxraVik
 
             try
             {
-                string se = StringTable.Get(1390);
+                string stationQuery = StringTable.Get(1390);
                 // Each row is one configured workstation; every station is handled in turn against
                 // its own firm settings.
-                IEnumerator enumerator = (IEnumerator)GetRowEnumerator(GetRows(GetDataTable2(sqlserverdal, se)));
+                IEnumerator stations = (IEnumerator)GetRowEnumerator(GetRows(GetDataTable(sqlserverdal, stationQuery)));
                 try
                 {
-                    while (MoveNext2(enumerator))
+                    while (MoveNext(stations))
                     {
-                        DataRow dataRow = (DataRow)GetCurrentItem(enumerator);
+                        DataRow dataRow = (DataRow)GetCurrentItem(stations);
                         // dt stays null when the document query throws, so the warning is logged
                         // and processing continues with the next check.
                         DataTable dt = null;
@@ -93,12 +93,12 @@ namespace IxraVik
                             {
                                 if (LoginApplication(barCom, info.username, "", GetFirmNumber(forwarders.firmInfo), GetFirmDataNumber(forwarders.firmInfo), 2144))
                                 {
-                                    IEnumerator enumerator2 = (IEnumerator)GetRowEnumerator(GetRows(dt));
+                                    IEnumerator documents = (IEnumerator)GetRowEnumerator(GetRows(dt));
                                     try
                                     {
-                                        while (MoveNext2(enumerator2))
+                                        while (MoveNext(documents))
                                         {
-                                            DataRow dr = (DataRow)GetCurrentItem(enumerator2);
+                                            DataRow dr = (DataRow)GetCurrentItem(documents);
                                             // The try sits inside the loop so one failing document
                                             // is logged without stopping the rest of the station's
                                             // queue.
@@ -109,13 +109,13 @@ namespace IxraVik
                                                 // a later run.
                                                 if (IsConnected(barCom))
                                                 {
-                                                    dynamic json = DeserializeJson(strs((byte[])GetRowValue(dr, StringTable.Get(2340))));
-                                                    // When chk reports the document as already handled,
-                                                    // it is removed without sending. Otherwise it is
-                                                    // removed only when the transfer returns a positive
-                                                    // result, so a failed or zero result keeps it
-                                                    // queued.
-                                                    if (!chk(json))
+                                                    dynamic json = DeserializeJson(bytesToText((byte[])GetRowValue(dr, StringTable.Get(2340))));
+                                                    // When alreadySent reports the document as already
+                                                    // handled, it is marked sent without sending.
+                                                    // Otherwise it is marked only when the transfer
+                                                    // returns a positive result, so a failed or zero
+                                                    // result keeps it queued.
+                                                    if (!alreadySent(json))
                                                     {
                                                         if (transferDocument(json) > 0)
                                                         {
@@ -131,9 +131,9 @@ namespace IxraVik
                                                     json = null;
                                                 }
                                             }
-                                            catch (Exception ex2)
+                                            catch (Exception ex)
                                             {
-                                                WriteWarningLog(ConcatStrings(StringTable.Get(2402), GetExceptionMessage(ex2)));
+                                                WriteWarningLog(ConcatStrings(StringTable.Get(2402), GetExceptionMessage(ex)));
                                             }
                                         }
                                     }
@@ -141,7 +141,7 @@ namespace IxraVik
                                     {
                                         // Mirrors what foreach does: the enumerator is disposed
                                         // even when the loop exits through an exception.
-                                        IDisposable disposable = enumerator2 as IDisposable;
+                                        IDisposable disposable = documents as IDisposable;
                                         if (disposable != null)
                                         {
                                             disposable.Dispose();
@@ -164,20 +164,20 @@ namespace IxraVik
                                     // check below decides whether this station continues.
                                     logoObject = CreateInstance(comType);
                                 }
-                                catch (Exception ex3)
+                                catch (Exception ex)
                                 {
-                                    WriteLogEntry(ConcatStrings(StringTable.Get(2654), GetExceptionMessage(ex3)), EventLogEntryType.Warning);
+                                    WriteLogEntry(ConcatStrings(StringTable.Get(2654), GetExceptionMessage(ex)), EventLogEntryType.Warning);
                                 }
                                 if (logoObject != null)
                                 {
                                     if (InvokeLogoLogin(logoObject, StringTable.Get(2724), info.username, info.password, GetFirmNumber(forwarders.firmInfo), GetFirmDataNumber(forwarders.firmInfo)))
                                     {
-                                        IEnumerator enumerator4 = (IEnumerator)GetRowEnumerator(GetRows(dt));
+                                        IEnumerator logoDocuments = (IEnumerator)GetRowEnumerator(GetRows(dt));
                                         try
                                         {
-                                            while (MoveNext2(enumerator4))
+                                            while (MoveNext(logoDocuments))
                                             {
-                                                DataRow dataRow3 = (DataRow)GetCurrentItem(enumerator4);
+                                                DataRow dr = (DataRow)GetCurrentItem(logoDocuments);
                                                 try
                                                 {
                                                     // Each document is sent only while the COM object
@@ -185,33 +185,33 @@ namespace IxraVik
                                                     dynamic ready = GetLateBoundMember(logoObject, StringTable.Get(2738));
                                                     if (ready)
                                                     {
-                                                        dynamic json = DeserializeJson(strs((byte[])GetRowValue(dataRow3, StringTable.Get(2760))));
-                                                        if (!chk(json))
+                                                        dynamic json = DeserializeJson(bytesToText((byte[])GetRowValue(dr, StringTable.Get(2760))));
+                                                        if (!alreadySent(json))
                                                         {
                                                             if (transferLogoDocument(json) > 0)
                                                             {
-                                                                sentControl((int)GetRowValue(dataRow3, StringTable.Get(2774)));
+                                                                sentControl((int)GetRowValue(dr, StringTable.Get(2774)));
                                                             }
                                                         }
                                                         else
                                                         {
-                                                            sentControl((int)GetRowValue(dataRow3, StringTable.Get(2798)));
+                                                            sentControl((int)GetRowValue(dr, StringTable.Get(2798)));
                                                         }
                                                         json = null;
                                                     }
                                                 }
-                                                catch (Exception ex4)
+                                                catch (Exception ex)
                                                 {
-                                                    WriteWarningLog(ConcatStrings(StringTable.Get(2822), GetExceptionMessage(ex4)));
+                                                    WriteWarningLog(ConcatStrings(StringTable.Get(2822), GetExceptionMessage(ex)));
                                                 }
                                             }
                                         }
                                         finally
                                         {
-                                            IDisposable disposable2 = enumerator4 as IDisposable;
-                                            if (disposable2 != null)
+                                            IDisposable disposable = logoDocuments as IDisposable;
+                                            if (disposable != null)
                                             {
-                                                disposable2.Dispose();
+                                                disposable.Dispose();
                                             }
                                         }
                                     }
@@ -248,22 +248,22 @@ namespace IxraVik
                 }
                 finally
                 {
-                    IDisposable disposable3 = enumerator as IDisposable;
-                    if (disposable3 != null)
+                    IDisposable disposable = stations as IDisposable;
+                    if (disposable != null)
                     {
-                        disposable3.Dispose();
+                        disposable.Dispose();
                     }
                 }
                 // Set only after every station has been processed without an exception escaping to
                 // the outer catch.
                 isLogin = true;
             }
-            catch (Exception ex5)
+            catch (Exception ex)
             {
-                WriteWarningLog(ConcatStrings(StringTable.Get(3242), GetExceptionMessage(ex5)));
+                WriteWarningLog(ConcatStrings(StringTable.Get(3242), GetExceptionMessage(ex)));
                 // A restart is requested only when the exception message contains the given text;
                 // any other failure is just logged.
-                if (ContainsText(GetExceptionMessage(ex5), StringTable.Get(3266)))
+                if (ContainsText(GetExceptionMessage(ex), StringTable.Get(3266)))
                 {
                     RestartService(StringTable.Get(3276), 60000);
                 }

@@ -27,7 +27,7 @@ namespace IxraVik
                 DataRowFormatter.ToBytes = formatter.StringToBytes;
                 DataRowFormatter.BytesToString = formatter.ConvertBytesToText;
                 DataRowFormatter.RowToString = formatter.LoadImageFromRow;
-                DataRowFormatter.WriteEventLog2 = formatter.LogEvent;
+                DataRowFormatter.WriteEventLog = formatter.LogEvent;
                 DataRowFormatter.ConcatTwoStrings = string.Concat;
                 DataRowFormatter.ConcatThreeStrings = string.Concat;
             }
@@ -74,7 +74,7 @@ namespace IxraVik
             /// </summary>
             private object NewDocument(JObject document)
             {
-                return NewDataObject2(owner.barCom, (DataObjectType)Enum.Parse(typeof(DataObjectType), (string)document["DataObjectType"]));
+                return NewDataObject(owner.barCom, (DataObjectType)Enum.Parse(typeof(DataObjectType), (string)document["DataObjectType"]));
             }
 
             /// <summary>

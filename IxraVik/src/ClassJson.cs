@@ -38,7 +38,7 @@ namespace IxraVik
 
         public ClassJson()
         {
-            sqlserverdal = (SqlServerDAL)GetDataAccess();
+            sqlserverdal = GetDataAccess();
             info = new infoBar();
 
             // Without connection settings the constructor returns early, leaving isLogin at its

@@ -46,17 +46,12 @@ namespace IxraVik
 		[DebuggerHidden]
 		public SqlConnection GetConnection()
 		{
-			SqlConnection result;
 			// Returns null unless the connection is open, so callers must call Open first.
 			if (this.objSqlConnection.State == ConnectionState.Open)
 			{
-				result = this.objSqlConnection;
+				return this.objSqlConnection;
 			}
-			else
-			{
-				result = null;
-			}
-			return result;
+			return null;
 		}
 
 		public Setting GetDefinition
@@ -109,31 +104,13 @@ namespace IxraVik
 			catch (Exception)
 			{
 			}
-			bool result;
-			if (this.objSqlConnection.State == ConnectionState.Open)
-			{
-				result = true;
-			}
-			else
-			{
-				result = false;
-			}
-			return result;
+			return this.objSqlConnection.State == ConnectionState.Open;
 		}
 
 		[DebuggerHidden]
 		public bool isConnection()
 		{
-			bool result;
-			if (this.objSqlConnection.State == ConnectionState.Open)
-			{
-				result = true;
-			}
-			else
-			{
-				result = false;
-			}
-			return result;
+			return this.objSqlConnection.State == ConnectionState.Open;
 		}
 
 		[DebuggerHidden]
@@ -178,8 +155,7 @@ namespace IxraVik
 			}
 			catch (SqlException)
 			{
-				DataTable result = null;
-				return result;
+				return null;
 			}
 			return Table;
 		}
@@ -194,8 +170,7 @@ namespace IxraVik
 			}
 			catch (SqlException ex)
 			{
-				string result = ex.Message;
-				return result;
+				return ex.Message;
 			}
 			// An empty string means success, and the table is discarded. On failure the SQL error
 			// message is returned instead.
@@ -212,8 +187,7 @@ namespace IxraVik
 			}
 			catch (SqlException)
 			{
-				DataTable result = null;
-				return result;
+				return null;
 			}
 			return Table;
 		}
@@ -227,12 +201,9 @@ namespace IxraVik
 			// collection makes Add throw.
 			if (myParamArray != null)
 			{
-				int i = 0;
-				SqlParameter[] param = myParamArray;
-				for (; i < param.Length; i++)
+				foreach (SqlParameter param in myParamArray)
 				{
-					SqlParameter Param = param[i];
-					SqlCom.Parameters.Add(Param);
+					SqlCom.Parameters.Add(param);
 				}
 			}
 			try
@@ -241,8 +212,7 @@ namespace IxraVik
 			}
 			catch (SqlException)
 			{
-				DataTable result = null;
-				return result;
+				return null;
 			}
 			return Table;
 		}
@@ -260,8 +230,7 @@ namespace IxraVik
 			}
 			catch (SqlException)
 			{
-				int result = -1;
-				return result;
+				return -1;
 			}
 			finally
 			{
@@ -278,8 +247,7 @@ namespace IxraVik
 			}
 			catch (SqlException)
 			{
-				int result = -1;
-				return result;
+				return -1;
 			}
 		}
 
@@ -287,15 +255,12 @@ namespace IxraVik
 		public int PutDataTable(string Query, params SqlParameter[] myParamArray)
 		{
 			SqlCommand SqlCom = new SqlCommand(Query, this.objSqlConnection);
-			int result2;
+			int result;
 			if (myParamArray != null)
 			{
-				int i = 0;
-				SqlParameter[] param = myParamArray;
-				for (; i < param.Length; i++)
+				foreach (SqlParameter param in myParamArray)
 				{
-					SqlParameter Param = param[i];
-                    SqlCom.Parameters.Add( Param );
+					SqlCom.Parameters.Add(param);
 				}
 			}
 			try
@@ -303,17 +268,17 @@ namespace IxraVik
 				// Executed through ExecuteScalar, so the scalar value is discarded. Success is
 				// reported as 1.
 				SqlCom.ExecuteScalar();
-				result2 = 1;
+				result = 1;
 			}
 			catch (SqlException)
 			{
-				result2 = -1;
+				result = -1;
 			}
 			finally
 			{
 				SqlCom.Dispose();
 			}
-			return result2;
+			return result;
 		}
 
 		[DebuggerHidden]
@@ -328,8 +293,7 @@ namespace IxraVik
 			}
 			catch (SqlException)
 			{
-				int result = -1;
-				return result;
+				return -1;
 			}
 		}
 	}
